@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class CollectibleHeal : Collectible
+{
+    [SerializeField]
+    private float _healPv;
+    public override void applyEffect(Unit owner)
+    {
+        base.applyEffect(owner);
+        // Heals by passing the heal amount to subPv, so a positive _healPv must be given as a
+        // negative value there.
+        owner.GetComponent<Unit>().subPv(_healPv, Damage.Type.BRUT);
+    }
+}
