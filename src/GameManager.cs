@@ -730,7 +730,7 @@ public static class IALogic {
     /// range &gt; 0, reach is widened by both capsule radii, so distance is measured edge to edge;
     /// with range &lt;= 0, range is ignored.
     /// </summary>
-    public static IDamageable FindNearest<T>(IDamageable from, IEnumerable<T> list, float range) where T : IDamageable {
+    public static IDamageable FindNearest<T>(IDamageable from, IEnumerable<T> list, float range = 0f) where T : IDamageable {
         float nearestDist = Mathf.Infinity;
         IDamageable nearest = null;
 

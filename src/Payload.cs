@@ -199,7 +199,7 @@ public class Payload : MonoBehaviour, IDamageable
                         }
                         else
                         {
-                            Unit.Force pushFX = new Unit.Force( dirToTarget, Unit.ForceType.CAPSULE, 850, 3000, Unit.ForceMode.ADDITIVE, ignoreForces: true );
+                            Unit.Force pushFX = new Unit.Force( dirToTarget, Unit.ForceType.CAPSULE, 850, 3000, Unit.ForceMode.ADDITIVE, true );
                             unit.AddForce( pushFX );
                             // Soldiers are pushed away and lose control input for 0.25 s so the
                             // push is not overridden.

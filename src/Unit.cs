@@ -46,7 +46,7 @@ public abstract class Unit : MonoBehaviour, IDamageable
         public Unit.ForceMode mode;
         public bool weightDependent;
 
-        public Force(Vector3 d, Unit.ForceType t, float i, float r, Unit.ForceMode m, bool wd)
+        public Force(Vector3 d, Unit.ForceType t, float i, float r = 0f, Unit.ForceMode m = Unit.ForceMode.UNIQUE_SOLO, bool wd = false)
         {
             dir = d;
             intensity = i;

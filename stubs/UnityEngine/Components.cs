@@ -1,0 +1,340 @@
+// Stand-in for the Unity engine's built-in components (UnityEngine): an orthographic Camera,
+// colliders and raycasts, a Rigidbody moved by a plain physics step, renderers, text mesh,
+// particle system and audio source placeholders, and an Animator whose states run over their clip
+// lengths. Written for this project; nothing is drawn or heard.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class Camera : Behaviour
+    {
+        public float orthographicSize = 5f;
+
+        /// <summary>The first enabled camera of the running scenes.</summary>
+        public static Camera main => Engine.Live<Camera>().FirstOrDefault(c => c.enabled);
+
+        public float aspect => (float)Screen.width / Screen.height;
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float h = orthographicSize, w = h * aspect;
+            return new Vector3((local.x / w * 0.5f + 0.5f) * Screen.width, (local.y / h * 0.5f + 0.5f) * Screen.height, local.z);
+        }
+
+        public Ray ViewportPointToRay(Vector3 viewport)
+        {
+            float h = orthographicSize, w = h * aspect;
+            var offset = new Vector3((viewport.x * 2f - 1f) * w, (viewport.y * 2f - 1f) * h, 0f);
+            return new Ray(transform.position + transform.rotation * offset, transform.forward);
+        }
+
+        public Ray ScreenPointToRay(Vector3 position) =>
+            ViewportPointToRay(new Vector3(position.x / Screen.width, position.y / Screen.height, 0f));
+    }
+
+    public abstract class Collider : Component
+    {
+        public bool enabled = true;
+        public abstract Bounds bounds { get; }
+        internal abstract bool Intersect(Ray ray, out float distance);
+
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = default;
+            if (!enabled || !Intersect(ray, out float d) || d > maxDistance) return false;
+            hitInfo = new RaycastHit { point = ray.GetPoint(d), distance = d, collider = this };
+            return true;
+        }
+    }
+
+    /// <summary>An upright capsule around the object's position.</summary>
+    public class CapsuleCollider : Collider
+    {
+        public float radius = 0.5f;
+        public float height = 2f;
+
+        public override Bounds bounds => new Bounds(transform.position, new Vector3(radius * 2f, Mathf.Max(height, radius * 2f), radius * 2f));
+
+        internal override bool Intersect(Ray ray, out float distance)
+        {
+            distance = float.PositiveInfinity;
+            Vector3 c = transform.position;
+            float half = Mathf.Max(0f, height * 0.5f - radius);
+            Vector3 o = ray.origin - c, d = ray.direction;
+            // The side of the cylinder between the two caps.
+            float a = d.x * d.x + d.z * d.z, b = o.x * d.x + o.z * d.z, k = o.x * o.x + o.z * o.z - radius * radius;
+            if (a > 1e-9f)
+            {
+                float disc = b * b - a * k;
+                if (disc >= 0)
+                {
+                    float t = (-b - Mathf.Sqrt(disc)) / a;
+                    if (t < 0 && k <= 0) t = 0;
+                    float y = o.y + t * d.y;
+                    if (t >= 0 && y >= -half && y <= half) distance = t;
+                }
+            }
+            // The two caps.
+            foreach (float cy in new[] { -half, half })
+            {
+                Vector3 oc = o - new Vector3(0, cy, 0);
+                float bb = Vector3.Dot(oc, d), cc = oc.sqrMagnitude - radius * radius, disc = bb * bb - cc;
+                if (disc < 0) continue;
+                float t = -bb - Mathf.Sqrt(disc);
+                if (t < 0 && cc <= 0) t = 0;
+                if (t >= 0 && t < distance) distance = t;
+            }
+            return distance < float.PositiveInfinity;
+        }
+    }
+
+    /// <summary>A box in the object's own space, turned and scaled with it.</summary>
+    public class BoxCollider : Collider
+    {
+        public Vector3 center = Vector3.zero;
+        public Vector3 size = Vector3.one;
+
+        public override Bounds bounds
+        {
+            get
+            {
+                Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue), max = -min;
+                for (int i = 0; i < 8; i++)
+                {
+                    var corner = center + Vector3.Scale(size * 0.5f, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
+                    Vector3 w = transform.TransformPoint(corner);
+                    min = new Vector3(Mathf.Min(min.x, w.x), Mathf.Min(min.y, w.y), Mathf.Min(min.z, w.z));
+                    max = new Vector3(Mathf.Max(max.x, w.x), Mathf.Max(max.y, w.y), Mathf.Max(max.z, w.z));
+                }
+                return new Bounds((min + max) * 0.5f, max - min);
+            }
+        }
+
+        internal override bool Intersect(Ray ray, out float distance)
+        {
+            // The ray in local space keeps its parameter, so the slab distances are world distances.
+            Vector3 o = transform.InverseTransformPoint(ray.origin);
+            Vector3 d = transform.InverseTransformPoint(ray.origin + ray.direction) - o;
+            Vector3 min = center - size * 0.5f, max = center + size * 0.5f;
+            float near = 0f, far = float.PositiveInfinity;
+            distance = 0f;
+            float[] os = { o.x, o.y, o.z }, ds = { d.x, d.y, d.z }, mins = { min.x, min.y, min.z }, maxs = { max.x, max.y, max.z };
+            for (int i = 0; i < 3; i++)
+            {
+                if (Math.Abs(ds[i]) < 1e-9f)
+                {
+                    if (os[i] < mins[i] || os[i] > maxs[i]) return false;
+                    continue;
+                }
+                float t1 = (mins[i] - os[i]) / ds[i], t2 = (maxs[i] - os[i]) / ds[i];
+                near = Math.Max(near, Math.Min(t1, t2));
+                far = Math.Min(far, Math.Max(t1, t2));
+                if (near > far) return false;
+            }
+            distance = near;
+            return true;
+        }
+    }
+
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity;
+    }
+
+    public static class Physics
+    {
+        /// <summary>Moves each body by its velocity and rests it on the ground plane (y = 0).</summary>
+        internal static void Step(float dt)
+        {
+            foreach (var rb in Engine.Live<Rigidbody>())
+            {
+                Vector3 p = rb.transform.position + rb.velocity * dt;
+                var capsule = rb.GetComponent<CapsuleCollider>();
+                float rest = capsule != null ? capsule.height * 0.5f : 0f;
+                if (p.y < rest)
+                {
+                    p.y = rest;
+                    if (rb.velocity.y < 0) rb.velocity = new Vector3(rb.velocity.x, 0f, rb.velocity.z);
+                }
+                rb.transform.position = p;
+            }
+        }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            var ray = new Ray(origin, direction);
+            hitInfo = default;
+            bool any = false;
+            foreach (var col in Engine.Live<Collider>())
+            {
+                if ((layerMask & (1 << col.gameObject.layer)) == 0) continue;
+                if (col.Raycast(ray, out var hit, maxDistance) && (!any || hit.distance < hitInfo.distance))
+                {
+                    hitInfo = hit;
+                    any = true;
+                }
+            }
+            return any;
+        }
+    }
+
+    public class Material
+    {
+        public Color color = Color.white;
+    }
+
+    /// <summary>Draws nothing; its bounds are a unit box scaled with the object.</summary>
+    public class Renderer : Component
+    {
+        public bool enabled = true;
+        Material _material = new Material();
+        public Material material => _material;
+        public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
+        internal override void OnCloned() => _material = new Material { color = _material.color };
+    }
+
+    public class MeshRenderer : Renderer { }
+
+    public class SpriteRenderer : Renderer
+    {
+        public Color color = Color.white;
+    }
+
+    public class TextMesh : Component
+    {
+        public string text;
+    }
+
+    /// <summary>Emits nothing; plays for its duration, and may destroy its object when it stops.</summary>
+    public class ParticleSystem : Component
+    {
+        public bool playOnAwake = true;
+        public bool loop;
+        public float duration = 1f;
+        public bool destroyOnStop;
+        bool woken;
+        float elapsed;
+        public bool isPlaying { get; private set; }
+        public bool isPaused { get; private set; }
+
+        public void Play()
+        {
+            if (!isPaused) elapsed = 0f;
+            isPlaying = true;
+            isPaused = false;
+        }
+
+        public void Stop()
+        {
+            isPlaying = isPaused = false;
+            if (destroyOnStop) Destroy(gameObject);
+        }
+
+        public void Pause()
+        {
+            isPaused = isPlaying;
+            isPlaying = false;
+        }
+
+        internal void Advance(float dt)
+        {
+            if (!woken)
+            {
+                woken = true;
+                if (playOnAwake) Play();
+            }
+            if (!isPlaying) return;
+            elapsed += dt;
+            if (!loop && elapsed >= duration) Stop();
+        }
+    }
+
+    public class AudioClip : Object
+    {
+        public float length;
+    }
+
+    public class Font : Object { }
+
+    /// <summary>Plays nothing aloud; keeps what it plays, at what volume and pitch.</summary>
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        public bool loop;
+        public float volume = 1f;
+        public float pitch = 1f;
+        public bool isPlaying { get; private set; }
+        public void Play() => isPlaying = true;
+        public void Stop() => isPlaying = false;
+    }
+
+    public class AnimationClip : Object
+    {
+        public float length = 1f;
+    }
+
+    public class RuntimeAnimatorController : Object
+    {
+        public AnimationClip[] animationClips = new AnimationClip[0];
+    }
+
+    public struct AnimatorStateInfo
+    {
+        public int shortNameHash;
+        public float normalizedTime;
+    }
+
+    /// <summary>Plays states by name; a state's time runs over the length of its clip.</summary>
+    public class Animator : Behaviour
+    {
+        public RuntimeAnimatorController runtimeAnimatorController;
+        string state;
+        float normalizedTime;
+        Dictionary<string, object> parameters = new Dictionary<string, object>();
+
+        public static int StringToHash(string name)
+        {
+            unchecked
+            {
+                int h = (int)2166136261;
+                foreach (char c in name) h = (h ^ c) * 16777619;
+                return h;
+            }
+        }
+
+        /// <summary>Without a time, a state already playing goes on; with one it starts there.</summary>
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
+            if (float.IsNegativeInfinity(normalizedTime)) normalizedTime = stateName == state ? this.normalizedTime : 0f;
+            state = stateName;
+            this.normalizedTime = normalizedTime;
+        }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
+            new AnimatorStateInfo { shortNameHash = state == null ? 0 : StringToHash(state), normalizedTime = normalizedTime };
+
+        /// <summary>Play switches states at once, so there is never a transition under way.</summary>
+        public bool IsInTransition(int layerIndex) => false;
+
+        public void SetBool(string name, bool value) => parameters[name] = value;
+        public void SetFloat(string name, float value) => parameters[name] = value;
+
+        internal void Advance(float dt)
+        {
+            if (!enabled || state == null) return;
+            var clip = runtimeAnimatorController?.animationClips.FirstOrDefault(c => c.name == state);
+            float length = clip != null && clip.length > 0 ? clip.length : 1f;
+            normalizedTime += dt / length;
+        }
+
+        internal override void OnCloned() => parameters = new Dictionary<string, object>(parameters);
+    }
+
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha = 1f;
+    }
+}

@@ -1,0 +1,339 @@
+// Stand-in for the Unity engine's object model (UnityEngine): Object, GameObject, Component,
+// Behaviour, MonoBehaviour, Transform and the inspector attributes. Written for this project; the
+// messages they receive are sent by Engine.cs beside this file.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class Object
+    {
+        string _name;
+        internal bool destroyed;
+
+        public string name
+        {
+            get => this is Component c && c.gameObject is GameObject go ? go._name : _name;
+            set { if (this is Component c) c.gameObject._name = value; else _name = value; }
+        }
+
+        static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
+        public static implicit operator bool(Object o) => !IsNull(o);
+        public static bool operator ==(Object a, Object b)
+        {
+            bool an = IsNull(a), bn = IsNull(b);
+            return an || bn ? an && bn : ReferenceEquals(a, b);
+        }
+        public static bool operator !=(Object a, Object b) => !(a == b);
+        public override bool Equals(object o) => o is Object other ? this == other : o == null && IsNull(this);
+        public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
+        public override string ToString() => name;
+
+        public static T Instantiate<T>(T original) where T : Object => Engine.Instantiate(original, null, null, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
+            Engine.Instantiate(original, position, rotation, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object =>
+            Engine.Instantiate(original, null, null, parent);
+
+        public static void Destroy(Object obj) => Destroy(obj, 0f);
+        public static void Destroy(Object obj, float t) => Engine.QueueDestroy(obj, t);
+
+        public static void DontDestroyOnLoad(Object target)
+        {
+            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
+            if (go != null) go.transform.root.gameObject.dontDestroyOnLoad = true;
+        }
+
+        public static T FindObjectOfType<T>() where T : Object
+        {
+            foreach (var go in Engine.objects.ToArray())
+            {
+                if (!go.activeInHierarchy || go.destroyed) continue;
+                foreach (var c in go.components)
+                    if (c is T t && !c.destroyed) return t;
+            }
+            return null;
+        }
+    }
+
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> components = new List<Component>();
+        internal bool active = true;
+        internal bool live;
+        internal bool dontDestroyOnLoad;
+        public int layer;
+        public Transform transform { get; private set; }
+        public GameObject gameObject => this;
+
+        public GameObject() : this("New Game Object") { }
+
+        /// <summary>A RectTransform among the types takes the Transform's place, as on UI objects.</summary>
+        public GameObject(string name, params Type[] types)
+        {
+            this.name = name;
+            transform = types.Contains(typeof(RectTransform)) ? new RectTransform() : new Transform();
+            transform.gameObject = this;
+            components.Add(transform);
+            Engine.Register(this);
+            foreach (var t in types)
+                if (t != typeof(RectTransform) && t != typeof(Transform)) AddComponent(t);
+        }
+
+        internal GameObject(Transform transform, string name)
+        {
+            this.name = name;
+            this.transform = transform;
+            transform.gameObject = this;
+            components.Add(transform);
+        }
+
+        public bool activeSelf => active;
+        public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+
+        public void SetActive(bool value)
+        {
+            if (active == value) return;
+            bool was = activeInHierarchy;
+            active = value;
+            bool now = activeInHierarchy;
+            if (!was && now) Engine.Activate(this);
+            else if (was && !now) Engine.Deactivate(this);
+        }
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        public Component AddComponent(Type type)
+        {
+            var c = (Component)Activator.CreateInstance(type, true);
+            c.gameObject = this;
+            components.Add(c);
+            Engine.Added(c);
+            return c;
+        }
+
+        public T GetComponent<T>()
+        {
+            foreach (var c in components)
+                if (c is T t && !c.destroyed) return t;
+            return default;
+        }
+
+        public T GetComponentInChildren<T>()
+        {
+            if (!activeInHierarchy) return default;
+            var own = GetComponent<T>();
+            if (own != null) return own;
+            foreach (var child in transform.children)
+            {
+                var found = child.gameObject.GetComponentInChildren<T>();
+                if (found != null) return found;
+            }
+            return default;
+        }
+
+        public T[] GetComponentsInChildren<T>()
+        {
+            var list = new List<T>();
+            Collect(list);
+            return list.ToArray();
+        }
+
+        void Collect<T>(List<T> list)
+        {
+            if (!activeInHierarchy) return;
+            foreach (var c in components)
+                if (c is T t && !c.destroyed) list.Add(t);
+            foreach (var child in transform.children) child.gameObject.Collect(list);
+        }
+
+        public static GameObject Find(string name) =>
+            Engine.objects.FirstOrDefault(go => go.name == name && go.activeInHierarchy && !go.destroyed);
+    }
+
+    public class Component : Object
+    {
+        internal bool awoken, started, enabledActive;
+        public GameObject gameObject { get; internal set; }
+        public Transform transform => gameObject.transform;
+        public T GetComponent<T>() => gameObject.GetComponent<T>();
+        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
+        public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
+
+        /// <summary>Engine components clone field by field; this lets one renew what it must own.</summary>
+        internal virtual void OnCloned() { }
+    }
+
+    public class Behaviour : Component
+    {
+        internal bool enabledField = true;
+        public bool enabled
+        {
+            get => enabledField;
+            set
+            {
+                if (enabledField == value) return;
+                enabledField = value;
+                Engine.EnabledChanged(this);
+            }
+        }
+    }
+
+    public class YieldInstruction { }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float seconds;
+        public WaitForSeconds(float seconds) { this.seconds = seconds; }
+    }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal IEnumerator routine;
+        internal MonoBehaviour owner;
+        internal bool done;
+        internal int resumeFrame;
+        internal float resumeTime;
+        internal object waitingOn;
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            var c = new Coroutine { routine = routine, owner = this };
+            Engine.StepCoroutine(c);
+            if (!c.done) Engine.coroutines.Add(c);
+            return c;
+        }
+
+        public void StopCoroutine(Coroutine routine)
+        {
+            if (routine != null) routine.done = true;
+        }
+
+        public void Invoke(string methodName, float time) =>
+            Engine.invokes.Add((this, methodName, Time.time + time));
+    }
+
+    public class ScriptableObject : Object { }
+
+    public class Transform : Component
+    {
+        internal Vector3 lp;
+        internal Quaternion lr = Quaternion.identity;
+        internal Vector3 ls = Vector3.one;
+        Transform _parent;
+        internal readonly List<Transform> children = new List<Transform>();
+
+        public Transform transform => this;
+        public Vector3 localPosition { get => lp; set => lp = value; }
+        public Quaternion localRotation { get => lr; set => lr = value; }
+        public Vector3 localScale { get => ls; set => ls = value; }
+        public Transform root => _parent == null ? this : _parent.root;
+
+        public Transform parent
+        {
+            get => _parent;
+            set => SetParent(value, true);
+        }
+
+        public void SetParent(Transform newParent, bool worldPositionStays)
+        {
+            Vector3 pos = position, scale = lossyScale;
+            Quaternion rot = rotation;
+            _parent?.children.Remove(this);
+            _parent = newParent;
+            newParent?.children.Add(this);
+            if (worldPositionStays)
+            {
+                position = pos;
+                rotation = rot;
+                Vector3 ps = newParent == null ? Vector3.one : newParent.lossyScale;
+                ls = new Vector3(scale.x / ps.x, scale.y / ps.y, scale.z / ps.z);
+            }
+            if (newParent != null && !newParent.gameObject.live) Engine.Unregister(gameObject);
+        }
+
+        public Vector3 position
+        {
+            get => _parent == null ? lp : _parent.TransformPoint(lp);
+            set => lp = _parent == null ? value : _parent.InverseTransformPoint(value);
+        }
+
+        public Quaternion rotation
+        {
+            get => _parent == null ? lr : _parent.rotation * lr;
+            set => lr = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
+        }
+
+        public Vector3 eulerAngles
+        {
+            get => rotation.eulerAngles;
+            set => rotation = Quaternion.Euler(value);
+        }
+
+        public Vector3 lossyScale => _parent == null ? ls : Vector3.Scale(_parent.lossyScale, ls);
+        public Vector3 forward => rotation * Vector3.forward;
+
+        public Vector3 TransformPoint(Vector3 p)
+        {
+            Vector3 inParent = lp + lr * Vector3.Scale(ls, p);
+            return _parent == null ? inParent : _parent.TransformPoint(inParent);
+        }
+
+        public Vector3 InverseTransformPoint(Vector3 world)
+        {
+            Vector3 inParent = _parent == null ? world : _parent.InverseTransformPoint(world);
+            Vector3 v = Quaternion.Inverse(lr) * (inParent - lp);
+            return new Vector3(v.x / ls.x, v.y / ls.y, v.z / ls.z);
+        }
+
+        public Transform Find(string path)
+        {
+            Transform t = this;
+            foreach (var part in path.Split('/'))
+            {
+                t = t.children.FirstOrDefault(c => c.name == part && !c.destroyed);
+                if (t == null) return null;
+            }
+            return t;
+        }
+
+        public void LookAt(Vector3 worldPosition)
+        {
+            Vector3 d = worldPosition - position;
+            if (d.sqrMagnitude < 1e-12f) return;
+            float yaw = (float)Math.Atan2(d.x, d.z) * Mathf.Rad2Deg;
+            float pitch = -(float)Math.Atan2(d.y, Math.Sqrt(d.x * d.x + d.z * d.z)) * Mathf.Rad2Deg;
+            rotation = Quaternion.Euler(pitch, yaw, 0f);
+        }
+    }
+
+    public sealed class RectTransform : Transform
+    {
+        public Vector2 anchoredPosition;
+        public Vector2 sizeDelta = new Vector2(100, 100);
+        public Rect rect => new Rect(-sizeDelta.x * 0.5f, -sizeDelta.y * 0.5f, sizeDelta.x, sizeDelta.y);
+    }
+
+    public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
+    {
+        public RuntimeInitializeLoadType loadType;
+        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
+    }
+
+    public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+    public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
+    public sealed class SerializeField : Attribute { }
+    public sealed class HideInInspector : Attribute { }
+    public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
+    public sealed class ExecuteInEditMode : Attribute { }
+    public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } }
+    public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } }
+}
