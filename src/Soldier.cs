@@ -300,12 +300,13 @@ public abstract class Soldier : Unit
     }
 
     /// <summary>
-    /// Re-searches at most every 0.2 s, and only when there is no target or it has left range.
+    /// Re-searches at most every 0.2 s, and only when there is no target, it has died or it has
+    /// left range. The cast uses Unity's null check, which also catches a destroyed target.
     /// </summary>
     protected virtual void SearchTarget() {
         bool isStill = isStillValidTarget();
         if (_timerFindTarget <= 0f) {
-            if (Target == null || !isStill) {
+            if ((MonoBehaviour)Target == null || !isStill) {
                 _timerFindTarget = 0.2f;
                 FindTarget();
                 if (Target != null && _timerTir <= 0) {

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's object model (UnityEngine): Object, GameObject, Component,
 // Behaviour, MonoBehaviour, Transform and the inspector attributes. Written for this project; the
-// messages they receive are sent by Engine.cs beside this file.
+// messages they receive are sent by Engine.cs beside this file. A destroyed object compares equal
+// to null; its members keep answering with their last values.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -117,7 +118,7 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             foreach (var c in components)
-                if (c is T t && !c.destroyed) return t;
+                if (c is T t) return t;
             return default;
         }
 
@@ -145,7 +146,7 @@ namespace UnityEngine
         {
             if (!activeInHierarchy) return;
             foreach (var c in components)
-                if (c is T t && !c.destroyed) list.Add(t);
+                if (c is T t) list.Add(t);
             foreach (var child in transform.children) child.gameObject.Collect(list);
         }
 
