@@ -95,6 +95,7 @@ public static class Program
                 case "key" when w.Length == 2 || w.Length == 3:
                     var key = ParseKey(w[1]);
                     if (key == KeyCode.None) return "keys: b z q s d up down left right";
+                    AwaitFixedStep();
                     Engine.KeyDown(key);
                     Engine.Run(w.Length == 3 ? int.Parse(w[2]) : 1);
                     Engine.KeyUp(key);
@@ -103,7 +104,9 @@ public static class Program
                     Engine.Mouse(new Vector3(F(1), F(2), 0), w.Length == 4);
                     return null;
                 case "scroll" when w.Length == 2:
+                    AwaitFixedStep();
                     Engine.Scroll(F(1));
+                    Engine.Frame();
                     return null;
                 case "screen" when w.Length == 3:
                     Engine.SetScreen(int.Parse(w[1]), int.Parse(w[2]));
@@ -114,6 +117,12 @@ public static class Program
         {
         }
         return Usage;
+    }
+
+    /// <summary>The camera reads keys and the wheel in FixedUpdate: a press lands on a frame that has one.</summary>
+    static void AwaitFixedStep()
+    {
+        while (!Engine.NextFrameHasFixedStep && Time.timeScale > 0) Engine.Frame();
     }
 
     static KeyCode ParseKey(string name)
@@ -146,7 +155,8 @@ public static class Program
             Add("pickups", gm.Collectibles.Count);
             Add("waves", gm._nbWaveSpawed);
             Add("cursor", V(gm.Cursor.transform.position));
-            Add("camera", V(Camera.main.transform.position) + " size " + Camera.main.orthographicSize.ToString("F1", CultureInfo.InvariantCulture));
+            var cam = Camera.main.transform;
+            Add("camera", V(cam.position) + " turned " + V(cam.eulerAngles) + " size " + Camera.main.orthographicSize.ToString("F1", CultureInfo.InvariantCulture));
             Add("gameover", gm.IsGameOver ? "yes" : "no");
         }
         else

@@ -181,15 +181,14 @@ public class GameManager : MonoBehaviour {
 
         if (Instance.SCREENSHOT_MODE) {
             GameObject.Find("CanvasHUD").SetActive (false);
-            // This reads the _cursor field directly rather than the Cursor property, so it relies
-            // on _cursor being assigned already; the property only creates it later in StartGame.
-            var renderers = _cursor.GetComponentsInChildren<Renderer>();
+            // The Cursor property creates the cursor if StartGame has not made it yet.
+            var renderers = Cursor.GetComponentsInChildren<Renderer>();
             for( int i = 0; i < renderers.Length; ++i ) {
                 renderers[i].enabled = false;
             }
         }
         else if (Instance.VIDEO_MODE) {
-            var renderers = _cursor.GetComponentsInChildren<Renderer>();
+            var renderers = Cursor.GetComponentsInChildren<Renderer>();
             for( int i = 0; i < renderers.Length; ++i ) {
                 renderers[i].enabled = false;
             }

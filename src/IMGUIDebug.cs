@@ -70,4 +70,17 @@ public class IMGUIDebug : MonoBehaviour {
 		UpdateBuffer();
 		CalculateFPS();
 	}	
+
+	void OnGUI ()
+	{
+		if(!Debug) {
+			return;
+		}
+		// Scales the GUI drawn for the reference resolution to the screen.
+		scale.x = Screen.width / originalWidth;
+		scale.y = Screen.height / originalHeight;
+		scale.z = 1;
+		GUIUtility.ScaleAroundPivot(new Vector2(scale.x, scale.y), Vector2.zero);
+		GUI.Label(new Rect(10, 10, 200, 20), "FPS " + AverageFPS + " (highest " + HighestFPS + ", lowest " + LowestFPS + ")", myGUIStyle);
+	}
 }

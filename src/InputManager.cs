@@ -48,11 +48,11 @@ public class InputManager : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
 
         if (_joystickControls)
         {
-            // Only the direction matters, so the stick always sits a fixed 40 pixels from the
-            // press point however far the finger drags.
+            // Only the direction matters, so the stick always sits 40 canvas units from the press
+            // point however far the finger drags, scaled as in Update.
             _direction = eventData.position - _firstPressed;
             _direction.Normalize();
-            _stick.position = _firstPressed + _direction * 40f; ;
+            _stick.position = _firstPressed + _direction * 40f * _stick.transform.parent.parent.transform.localScale.x; ;
             
             // The cursor is placed 10 units from the squad barycenter along the joystick
             // direction, mapping screen x/y to world x/z.
@@ -126,8 +126,8 @@ public class InputManager : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
             {
                 _direction = _lastPosition - _firstPressed;
                 _direction.Normalize();
-                // Scales the 40 pixel offset by the canvas scale two parents up; OnDrag does not
-                // apply this scale, so both must match for the stick not to jump.
+                // Scales the 40 pixel offset by the canvas scale two parents up; OnDrag applies the
+                // same scale, so the stick does not jump between the two.
                 _stick.position = _firstPressed + _direction * 40f * _stick.transform.parent.parent.transform.localScale.x; ;
             
                 GameManager.Instance.Cursor.transform.position = GameManager.Instance.Barycenter.transform.position + new Vector3(_direction.x, 0f, _direction.y) * 10f;

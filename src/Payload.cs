@@ -71,6 +71,7 @@ public class Payload : MonoBehaviour, IDamageable
             }
             if (Random.Range(0.0f, 100.0f) < fatChance)
             {
+                this._fat = true;
             }
         }
     }

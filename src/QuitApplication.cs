@@ -7,5 +7,6 @@ public class QuitApplication : MonoBehaviour {
     /// </summary>
     public void Quit()
     {
+        Application.Quit();
     }
 }

@@ -125,6 +125,8 @@ public class ShowPanels : MonoBehaviour {
         resumeButton.SetActive(true);
 
 		SetSelection(pausePanel);
+
+		Time.timeScale = 0f;
 	}
 
 	// Hide the pause panel off the screen and unpause the game
@@ -135,6 +137,8 @@ public class ShowPanels : MonoBehaviour {
 
         resumeButton.SetActive(false);
         pauseButton.SetActive(true);
+
+        Time.timeScale = 1f;
     }
 
 }
