@@ -30,27 +30,51 @@ public static class Play
     /// <summary>The game scene reached through the start button, randomness seeded.</summary>
     public static GameManager Game(int seed = 1, bool video = false, bool screenshot = false, bool freeFly = false)
     {
+        Menu();
+        return Start(seed, video, screenshot, freeFly);
+    }
+
+    /// <summary>From the menu, the start button, then frames until the new game has begun.</summary>
+    public static GameManager Start(int seed = 1, bool video = false, bool screenshot = false, bool freeFly = false)
+    {
         Scenes.VideoMode = video;
         Scenes.ScreenshotMode = screenshot;
         Scenes.FreeFly = freeFly;
+        Random.InitState(seed);
         try
         {
-            Menu();
             Click("StartButton");
-            Engine.Run(31);
+            for (int i = 0; i < 120 && !(GameManager.Instance && GameManager.Instance.Soldiers.Count > 0); i++) Engine.Frame();
         }
         finally
         {
             Scenes.VideoMode = Scenes.ScreenshotMode = Scenes.FreeFly = false;
         }
-        Random.InitState(seed);
         Assert.Empty(Engine.Errors);
         return GameManager.Instance;
     }
 
+    /// <summary>No waves and no crates from now on.</summary>
+    public static void Quiet(GameManager gm) => Scenes.Set(gm, ("_timerSpawnMob", 1e6f), ("airDropTimer", 1e6f));
+
     public static void Click(string button) => GameObject.Find(button).GetComponent<Button>().onClick.Invoke();
 
     public static bool Shown(string name) => GameObject.Find(name) != null;
+
+    /// <summary>A field by name, private or inherited.</summary>
+    public static T Get<T>(object target, string field)
+    {
+        for (var t = target.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+            if (f != null) return (T)f.GetValue(target);
+        }
+        throw new System.MissingFieldException(target.GetType().Name, field);
+    }
+
+    /// <summary>A method by name, private or inherited.</summary>
+    public static object Call(object target, string method, params object[] args) =>
+        target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).Invoke(target, args);
 
     public static T Spawn<T>(GameObject template, Vector3 position) where T : Unit
     {

@@ -64,6 +64,8 @@ namespace UnityEngine
             Vector3 c = transform.position;
             float half = Mathf.Max(0f, height * 0.5f - radius);
             Vector3 o = ray.origin - c, d = ray.direction;
+            // As in Unity, a ray that starts inside the collider does not see it.
+            if ((o - new Vector3(0, Mathf.Clamp(o.y, -half, half), 0)).sqrMagnitude <= radius * radius) return false;
             // The side of the cylinder between the two caps.
             float a = d.x * d.x + d.z * d.z, b = o.x * d.x + o.z * d.z, k = o.x * o.x + o.z * o.z - radius * radius;
             if (a > 1e-9f)
@@ -72,7 +74,6 @@ namespace UnityEngine
                 if (disc >= 0)
                 {
                     float t = (-b - Mathf.Sqrt(disc)) / a;
-                    if (t < 0 && k <= 0) t = 0;
                     float y = o.y + t * d.y;
                     if (t >= 0 && y >= -half && y <= half) distance = t;
                 }
@@ -84,7 +85,6 @@ namespace UnityEngine
                 float bb = Vector3.Dot(oc, d), cc = oc.sqrMagnitude - radius * radius, disc = bb * bb - cc;
                 if (disc < 0) continue;
                 float t = -bb - Mathf.Sqrt(disc);
-                if (t < 0 && cc <= 0) t = 0;
                 if (t >= 0 && t < distance) distance = t;
             }
             return distance < float.PositiveInfinity;
@@ -135,7 +135,8 @@ namespace UnityEngine
                 if (near > far) return false;
             }
             distance = near;
-            return true;
+            // As in Unity, a ray that starts inside the collider does not see it.
+            return near > 0f;
         }
     }
 

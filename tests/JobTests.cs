@@ -1,0 +1,500 @@
+// One test for each of the game's jobs, run as the start command runs them.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public class JobTests
+{
+    static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z);
+
+    [Fact]
+    public void MenuStartLoadsTheGameScene()
+    {
+        Play.Menu();
+        PlayerPrefs.SetInt("BestScore", 42);
+        Play.Menu(keepPrefs: true);
+        Assert.Equal("Best 42", GameObject.Find("BestScore").GetComponent<Text>().text);
+
+        var fade = GameObject.Find("FadeImage").GetComponent<CanvasGroup>();
+        Play.Click("StartButton");
+        Engine.Run(20);
+        Assert.True(fade.alpha > 0.5f);
+        Assert.False(GameManager.Instance);
+        Engine.Run(20);
+        Assert.True(GameManager.Instance);
+        Assert.False(Play.Shown("MenuPanel"));
+        var music = GameObject.Find("UI").GetComponent<AudioSource>();
+        Assert.Equal("GameMusic", music.clip.name);
+        Assert.True(music.isPlaying && music.loop);
+    }
+
+    [Fact]
+    public void NewGameStartsFourMarinesAtTheOrigin()
+    {
+        Play.Menu();
+        PlayerPrefs.SetInt("BestScore", 120);
+        var gm = Play.Start();
+        Assert.Equal(4, gm.Soldiers.Count(s => s is Marine && Flat(s.transform.position).magnitude < 0.3f));
+        Assert.Equal("0", gm._littleScore.GetComponent<Text>().text);
+        Assert.Equal("Best 120", gm._littleBestScore.GetComponent<Text>().text);
+        Assert.Equal(Vector3.zero, gm.Cursor.transform.position);
+        Assert.Contains("GameAnalytics progression Start world01", Engine.Logs);
+        float drop = Play.Get<float>(gm, "airDropTimer");
+        Assert.InRange(drop, 7f, 10.5f);
+
+        Engine.Run(50);
+        Assert.Empty(gm.Mobs);
+        Engine.Run(20);
+        Assert.NotEmpty(gm.Mobs);
+    }
+
+    [Fact]
+    public void WavesComeFromBeyondTheCameraEdge()
+    {
+        var gm = Play.Game();
+        Engine.Run(61);
+        Assert.Equal(1, gm._nbWaveSpawed);
+        var view = Camera.main.GetComponent<CameraController>().GetCameraBounds();
+        var field = gm.GetPlayfieldBounds();
+        Assert.InRange(gm.Mobs.Count, 5, 7);
+        foreach (var mob in gm.Mobs)
+        {
+            var p = mob.transform.position;
+            Assert.IsType<Zergling>(mob);
+            Assert.True(p.x < view.xMin || p.x > view.xMax || p.z > view.yMin || p.z < view.yMax);
+            Assert.InRange(p.x, field.xMin + 9, field.xMax - 9);
+            Assert.InRange(p.z, field.yMax + 9, field.yMin - 9);
+        }
+        Assert.True(Play.Shown("Warning"));
+        Engine.Run(70);
+        Assert.False(Play.Shown("Warning"));
+    }
+
+    [Fact]
+    public void TapSteeringMovesTheSquadToTheTouchedPoint()
+    {
+        var gm = Play.Game();
+        Play.Quiet(gm);
+        InputManager.JoystickControls = false;
+        var camera = Camera.main;
+        float size = camera.orthographicSize;
+        var screen = new Vector2(700, 1500);
+        var ray = camera.ScreenPointToRay(screen);
+        var touched = ray.GetPoint((ray.origin.y - 0.01f) / -ray.direction.y);
+
+        Engine.PointerDown(screen);
+        Assert.True(gm.Cursor.activeSelf);
+        Assert.True((gm.Cursor.transform.position - touched).magnitude < 0.05f);
+        Engine.Run(30);
+        Assert.True(camera.orthographicSize < size - 1);
+        Assert.False(gm.Soldiers[0].LifeBar.GetComponent<LifeBar>()._bar.GetComponent<Renderer>().enabled);
+        Engine.PointerUp(screen);
+        Engine.Run(90);
+        Assert.True(Flat(gm.Barycenter.transform.position - gm.Cursor.transform.position).magnitude < 2f);
+        Assert.True(camera.orthographicSize > size - 0.5f);
+        Assert.True(gm.Soldiers[0].LifeBar.GetComponent<LifeBar>()._bar.GetComponent<Renderer>().enabled);
+    }
+
+    [Fact]
+    public void JoystickSteeringPutsTheCursorTenUnitsFromTheSquad()
+    {
+        var gm = Play.Game();
+        Play.Quiet(gm);
+        InputManager.JoystickControls = true;
+        var joystick = GameObject.Find("TouchArea").GetComponent<InputManager>()._joystick;
+
+        Engine.PointerDown(new Vector2(300, 800));
+        Assert.True(joystick.activeSelf);
+        Assert.Equal(new Vector3(300, 800, 0), joystick.transform.position);
+        Engine.PointerDrag(new Vector2(500, 800));
+        var stick = joystick.transform.Find("Stick");
+        Assert.Equal(new Vector3(380, 800, 0), stick.position);
+        Engine.Run(10);
+        Assert.Equal(new Vector3(380, 800, 0), stick.position);
+        var bary = gm.Barycenter.transform.position;
+        Assert.True((gm.Cursor.transform.position - (bary + new Vector3(10, 0, 0))).magnitude < 0.5f);
+
+        Engine.PointerUp(new Vector2(500, 800));
+        Assert.False(joystick.activeSelf);
+        Assert.Equal(gm.Barycenter.transform.position, gm.Cursor.transform.position);
+    }
+
+    [Fact]
+    public void MarinesShootWhatNoWallHides()
+    {
+        var gm = Play.Game();
+        Play.Quiet(gm);
+        gm.Cursor.transform.position = new Vector3(9, 0, 6);
+        foreach (var s in gm.Soldiers) s.transform.position = new Vector3(9, 1, 6);
+        var zergling = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(19.2f, 0, 6));
+        Engine.Run(2);
+        Scenes.Set(zergling, ("_currentSpeed", 0f));
+        Engine.Run(60);
+        Assert.Equal(30f, zergling.CurrentPv);
+        Assert.Empty(gm.Bullets);
+
+        zergling.transform.position = new Vector3(12, 0.5f, 3);
+        bool fired = false;
+        for (int i = 0; i < 60; i++, Engine.Frame()) fired |= gm.Bullets.Count > 0;
+        Assert.True(fired);
+        Assert.False(zergling);
+        Assert.Equal("10", gm._littleScore.GetComponent<Text>().text);
+    }
+
+    [Fact]
+    public void MedicHealsTheHurtSoldier()
+    {
+        var gm = Play.Game();
+        Play.Quiet(gm);
+        var medic = Play.Spawn<Medic>(gm.templateMedic, Vector3.zero);
+        var hurt = gm.Soldiers[1];
+        hurt.subPv(50, Damage.Type.BRUT);
+        Engine.Run(60);
+        Assert.Same(hurt, medic.Target);
+        Assert.True(hurt.CurrentPv > 60);
+    }
+
+    [Fact]
+    public void FlamerBurnsItsConeAndBlowsUpOnDeath()
+    {
+        var gm = Play.Game();
+        Play.Quiet(gm);
+        var flamer = Play.Spawn<Flammer>(gm.templateFlammer, Vector3.zero);
+        foreach (var marine in gm.Soldiers.OfType<Marine>().ToList()) marine.InstantDie();
+        var target = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(2.2f, 0, 0));
+        var inCone = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(3.2f, 0, 0.8f));
+        var behind = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(-2.8f, 0, 0));
+        Engine.Run(1);
+        foreach (var mob in gm.Mobs) Scenes.Set(mob, ("_currentSpeed", 0f), ("_currentDamage", 0f));
+        Engine.Run(12);
+        Assert.True(target.CurrentPv < 30 && inCone.CurrentPv < 30);
+        Assert.Equal(30f, behind.CurrentPv);
+
+        flamer.CurrentPv = 0;
+        Engine.Run(2);
+        Assert.Empty(gm.Mobs);
+        Assert.True(gm.IsGameOver);
+    }
+
+    [Fact]
+    public void MobsChaseAndHitTheNearestSoldier()
+    {
+        var gm = Play.Game();
+        Play.Quiet(gm);
+        foreach (var s in gm.Soldiers) Scenes.Set(s, ("_currentDamage", 0f), ("_currentPushBullet", 0f));
+        var zergling = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(8, 0, 0));
+        var queen = Play.Spawn<Queen>(gm.templateQueen, new Vector3(-8, 0, 0));
+        Engine.Run(120);
+        Assert.IsAssignableFrom<Soldier>(zergling.Target);
+        Assert.IsAssignableFrom<Soldier>(queen.Target);
+        Assert.True(Flat(zergling.transform.position).magnitude < 3 && Flat(queen.transform.position).magnitude < 3);
+        Assert.True(gm.Soldiers.Sum(s => s.CurrentPv) <= 400 - 6 - 12);
+    }
+
+    [Fact]
+    public void AKilledMobScoresAndShowsItsDeath()
+    {
+        var gm = Play.Game();
+        Play.Quiet(gm);
+        var camera = Camera.main.GetComponent<CameraController>();
+        var zergling = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(30, 0, 30));
+        Engine.Run(1);
+        zergling.CurrentPv = 0;
+        Engine.Run(1);
+        Assert.DoesNotContain(zergling, gm.Mobs);
+        Assert.False(zergling);
+        Assert.NotNull(GameObject.Find("ZerglingDeath(Clone)"));
+        Assert.Equal("+10", GameObject.Find("InGameScore(Clone)").GetComponent<TextMesh>().text);
+        Assert.Equal("10", gm._littleScore.GetComponent<Text>().text);
+        Assert.True(Play.Get<Vector3>(camera, "_directionFocus").magnitude > 0);
+    }
+
+    [Fact]
+    public void CratesFallLandAndDropPickups()
+    {
+        var gm = Play.Game();
+        Play.Quiet(gm);
+        foreach (var s in gm.Soldiers) Scenes.Set(s, ("_currentDamage", 0f));
+        Scenes.Set(gm, ("airDropTimer", 0f));
+        for (int i = 0; i < 60 && gm.Payloads.Count == 0; i++) Engine.Frame();
+        Play.Quiet(gm);
+        var crate = gm.Payloads.Single();
+        Assert.False(crate.Targetable);
+        Assert.NotNull(GameObject.Find("AirdropFlare(Clone)"));
+        Assert.False(crate.transform.Find("Payload_container/Payload_body").GetComponent<MeshRenderer>().enabled);
+        Engine.Run(151);
+        Assert.True(crate.transform.Find("Payload_container/Payload_body").GetComponent<MeshRenderer>().enabled);
+        Engine.Run(50);
+        Assert.True(crate.Targetable);
+        Assert.Equal(9, crate.gameObject.layer);
+
+        crate.CurrentPv = 0;
+        Engine.Run(1);
+        Assert.Empty(gm.Payloads);
+        Assert.Single(gm.Collectibles);
+
+        var fat = Object.Instantiate(gm.templateAirDrop, new Vector3(-20, 0, -20), Quaternion.identity).GetComponent<Payload>();
+        gm.Payloads.Add(fat);
+        Scenes.Set(fat, ("_fat", true));
+        fat.CurrentPv = 0;
+        Engine.Run(1);
+        Assert.Equal(3, gm.Collectibles.Count);
+    }
+
+    [Fact]
+    public void APickupGivesTheSoldierWhoTouchesItANewSoldier()
+    {
+        var gm = Play.Game();
+        Play.Quiet(gm);
+        var toucher = gm.Soldiers[0];
+        var pickup = Object.Instantiate(gm.templateCollectibleMedic, toucher.transform.position, Quaternion.identity);
+        pickup.transform.position = Flat(toucher.transform.position);
+        pickup.GetComponent<Collectible>().init();
+        gm.Collectibles.Add(pickup.GetComponent<Collectible>());
+        Engine.Run(2);
+        Assert.Equal(5, gm.Soldiers.Count);
+        var medic = Assert.IsType<Medic>(gm.Soldiers.Last());
+        Assert.Equal("MEDIC", medic.GetComponentInChildren<TextMesh>().text);
+        Assert.Empty(gm.Collectibles);
+        Assert.False(pickup);
+    }
+
+    [Fact]
+    public void GameOverSavesTheBestScoreAndRestartClearsTheField()
+    {
+        var gm = Play.Game();
+        Play.Quiet(gm);
+        gm.AddScore(70);
+        gm.SpawnUnits(2, new Vector3(30, 0, 30), gm.templateZergling);
+        gm.createCollectible(new Vector3(-30, 0, 30));
+        var crate = Object.Instantiate(gm.templateAirDrop, new Vector3(30, 0, -30), Quaternion.identity).GetComponent<Payload>();
+        gm.Payloads.Add(crate);
+        foreach (var s in gm.Soldiers.ToList()) s.InstantDie();
+        Engine.Run(2);
+        Assert.True(gm.IsGameOver);
+        Assert.True(Play.Shown("GameOver") && Play.Shown("RestartButton"));
+        Assert.Equal("70", gm._score.GetComponent<Text>().text);
+        Assert.Equal("Best 70", gm._bestScore.GetComponent<Text>().text);
+        Assert.Equal(70, PlayerPrefs.GetInt("BestScore"));
+        Assert.Contains("GameAnalytics progression Complete world01 score 70", Engine.Logs);
+        Assert.Equal(4, gm.Skulls.Count);
+
+        Play.Click("RestartButton");
+        Engine.Run(1);
+        Assert.False(gm.IsGameOver);
+        Assert.Empty(gm.Mobs);
+        Assert.Empty(gm.Payloads);
+        Assert.Empty(gm.Collectibles);
+        Assert.Empty(gm.Skulls);
+        Assert.Equal(4, gm.Soldiers.Count);
+        Assert.Equal("Best 70", gm._littleBestScore.GetComponent<Text>().text);
+        Assert.False(Play.Shown("GameOver"));
+    }
+
+    [Fact]
+    public void CameraFollowsTheSquadShakesAndFliesFree()
+    {
+        var gm = Play.Game();
+        Play.Quiet(gm);
+        var camera = Camera.main.GetComponent<CameraController>();
+        gm.Cursor.transform.position = new Vector3(15, 0, 10);
+        Engine.Run(180);
+        var view = camera.GetCameraBounds();
+        var bary = gm.Barycenter.transform.position;
+        Assert.True(Mathf.Abs((view.xMin + view.xMax) / 2 - bary.x) < 1 && Mathf.Abs((view.yMin + view.yMax) / 2 - bary.z) < 1);
+
+        while (!Engine.NextFrameHasFixedStep) Engine.Frame();
+        Engine.KeyDown(KeyCode.B);
+        Engine.KeyDown(KeyCode.RightArrow);
+        Engine.Frame();
+        Engine.KeyUp(KeyCode.B);
+        Engine.KeyUp(KeyCode.RightArrow);
+        Assert.True(Play.Get<float>(camera, "_magnitudeShaking") > 0.6f);
+        Assert.True(Play.Get<Vector3>(camera, "_directionFocus").x > 0);
+
+        Play.Game(freeFly: true);
+        var rig = GameObject.Find("CameraRig").transform;
+        var cam = Camera.main;
+        Vector3 start = rig.position;
+        Engine.KeyDown(KeyCode.Z);
+        Engine.Run(60);
+        Engine.KeyUp(KeyCode.Z);
+        Assert.True(rig.position.z > start.z + 4);
+        Engine.Mouse(new Vector3(100, 100, 0), true);
+        Engine.Run(3);
+        Engine.Mouse(new Vector3(300, 100, 0), true);
+        Engine.Run(3);
+        Assert.True(rig.eulerAngles.y > 10);
+        float size = cam.orthographicSize;
+        while (!Engine.NextFrameHasFixedStep) Engine.Frame();
+        Engine.Scroll(1);
+        Engine.Frame();
+        Assert.Equal(size - 1, cam.orthographicSize, 3);
+    }
+
+    [Fact]
+    public void PauseStopsTheGameAndSwitchesControls()
+    {
+        var gm = Play.Game();
+        Engine.Run(70);
+        Play.Click("PauseButton");
+        Assert.True(Play.Shown("PausePanel") && Play.Shown("ResumeButton"));
+        float time = Time.time;
+        var mob = gm.Mobs[0].transform.position;
+        Engine.Run(30);
+        Assert.Equal(time, Time.time);
+        Assert.Equal(mob, gm.Mobs[0].transform.position);
+
+        var toggle = GameObject.Find("ControlsToggle").GetComponent<Toggle>();
+        bool joystick = InputManager.JoystickControls;
+        toggle.isOn = !toggle.isOn;
+        Assert.Equal(toggle.isOn, InputManager.JoystickControls);
+        toggle.isOn = !toggle.isOn;
+        Assert.Equal(joystick, InputManager.JoystickControls);
+
+        Play.Click("ResumeButton");
+        Assert.False(Play.Shown("PausePanel"));
+        Assert.True(Play.Shown("PauseButton"));
+        Engine.Run(30);
+        Assert.True(Time.time > time + 0.4f);
+    }
+
+    [Fact]
+    public void LayoutKeepsLabelsAndButtonsInTheSafeArea()
+    {
+        var gm = Play.Game();
+        var pause = GameObject.Find("PauseButton").GetComponent<RectTransform>();
+        var score = gm._littleScore.GetComponent<RectTransform>();
+        Engine.SetScreen(1920, 1080, new Rect(80, 0, 1760, 1080));
+        Engine.Run(1);
+        Assert.Equal(new Vector2(-65, -25), pause.anchoredPosition);
+        Assert.Equal(-20f, score.anchoredPosition.y);
+        Engine.SetScreen(1080, 1920, new Rect(0, 60, 1080, 1800));
+        Engine.Run(1);
+        Assert.Equal(new Vector2(-25, -55), pause.anchoredPosition);
+        Assert.Equal(-50f, score.anchoredPosition.y);
+        Assert.Equal(-130f, gm._littleBestScore.GetComponent<RectTransform>().anchoredPosition.y);
+
+        Play.Menu();
+        var viewport = GameObject.Find("UI Camera").GetComponent<Camera>();
+        var fixedWidth = GameObject.Find("Main Camera").GetComponent<Camera>();
+        Assert.Equal(7.5f, viewport.orthographicSize);
+        Engine.SetScreen(1920, 1080);
+        Engine.Run(1);
+        Assert.Equal(7.5f * 1080 / 1920, viewport.orthographicSize, 3);
+        Assert.Equal(5f * 1080 / 1920 * 1080 / 1920, fixedWidth.orthographicSize, 3);
+    }
+
+    [Fact]
+    public void SkinsComeFromTheFlexibleUIData()
+    {
+        Play.Menu();
+        var start = GameObject.Find("StartButton");
+        var skin = start.GetComponent<FlexibleUIButton>().flexibleUIData;
+        Assert.Equal(skin.buttonColorBlock.normalColor, start.GetComponent<Button>().colors.normalColor);
+        Assert.Equal(skin.imageColor, GameObject.Find("MenuPanel").GetComponent<Image>().color);
+        var label = start.transform.Find("Text").GetComponent<Text>();
+        Assert.Equal(skin.textColor, label.color);
+        Assert.Same(skin.font, label.font);
+        Play.Click("PauseButton");
+        Assert.Equal(skin.sliderColorBlock.pressedColor, GameObject.Find("MusicSlider").GetComponent<Slider>().colors.pressedColor);
+    }
+
+    [Fact]
+    public void MenuGetsAnEventSystemAndSelectsItsFirstObject()
+    {
+        Play.Menu();
+        var events = Object.FindObjectOfType<EventSystem>();
+        Assert.True(events.GetComponent<StandaloneInputModule>().forceModuleActive);
+        Assert.Equal("StartButton", events.currentSelectedGameObject.name);
+        Play.Click("PauseButton");
+        Assert.Equal("ControlsToggle", events.currentSelectedGameObject.name);
+    }
+
+    [Fact]
+    public void QuitButtonEndsTheApplication()
+    {
+        Play.Menu();
+        Play.Click("QuitButton");
+        Assert.True(Engine.QuitRequested);
+    }
+
+    [Fact]
+    public void FpsDebugShowsAverageHighestAndLowest()
+    {
+        Play.Game();
+        var debug = Object.FindObjectOfType<IMGUIDebug>();
+        Engine.Run(30);
+        Assert.Empty(Engine.GuiLabels);
+        Assert.Equal(0, debug.LowestFPS);
+        IMGUIDebug.Debug = true;
+        Engine.Run(60);
+        Assert.Equal(59, debug.AverageFPS);
+        var label = Assert.Single(Engine.GuiLabels);
+        Assert.Equal("FPS 59 (highest 59, lowest 59)", label.text);
+        Assert.Equal(10f * 1080 / 375, label.rect.x, 3);
+        Assert.Equal(10f * 1920 / 667, label.rect.y, 3);
+        IMGUIDebug.Debug = false;
+    }
+
+    [Fact]
+    public void VideoAndScreenshotModesHideTheHud()
+    {
+        var gm = Play.Game(screenshot: true);
+        Play.Quiet(gm);
+        Assert.False(Play.Shown("CanvasHUD"));
+        Assert.All(gm.Cursor.GetComponentsInChildren<Renderer>(), r => Assert.False(r.enabled));
+        var mob = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(30, 0, 30));
+        Engine.Run(1);
+        mob.subPv(5, Damage.Type.NORMAL);
+        Engine.Run(1);
+        Assert.False(mob.LifeBar.GetComponent<LifeBar>()._bar.GetComponent<Renderer>().enabled);
+        mob.CurrentPv = 0;
+        Engine.Run(1);
+        Assert.Null(GameObject.Find("InGameScore(Clone)"));
+
+        gm = Play.Game(video: true);
+        Engine.Run(1);
+        Assert.False(Play.Shown("PauseButton"));
+        Assert.All(gm.Cursor.GetComponentsInChildren<Renderer>(), r => Assert.False(r.enabled));
+        InputManager.JoystickControls = true;
+        Engine.PointerDown(new Vector2(300, 500));
+        Assert.False(Play.Shown("Joystick"));
+    }
+
+    [Fact]
+    public void AHitShowsTheLifeBarForOneAndAHalfSeconds()
+    {
+        var gm = Play.Game();
+        Play.Quiet(gm);
+        var mob = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(30, 0, 30));
+        Engine.Run(1);
+        var bar = mob.LifeBar.GetComponent<LifeBar>()._bar;
+        Assert.False(bar.GetComponent<Renderer>().enabled);
+        mob.subPv(5, Damage.Type.NORMAL);
+        Engine.Run(85);
+        Assert.True(bar.GetComponent<Renderer>().enabled);
+        Engine.Run(10);
+        Assert.False(bar.GetComponent<Renderer>().enabled);
+
+        var soldierBar = gm.Soldiers[0].LifeBar.GetComponent<LifeBar>()._bar.GetComponent<SpriteRenderer>();
+        Assert.Equal(new Color(0, 1, 0), soldierBar.color);
+        gm.Soldiers[0].subPv(85, Damage.Type.BRUT);
+        Engine.Run(1);
+        Assert.Equal(new Color(1, 0, 0), soldierBar.color);
+    }
+
+    [Fact]
+    public void TheMenuObjectOutlivesTheSceneChange()
+    {
+        Play.Menu();
+        var ui = GameObject.Find("UI");
+        var menuCamera = GameObject.Find("Main Camera");
+        Play.Start();
+        Assert.True(ui);
+        Assert.False(menuCamera);
+        Assert.NotNull(GameObject.Find("CanvasHUD"));
+    }
+}
