@@ -37,14 +37,13 @@ namespace UnityEngine
 
     public abstract class Collider : Component
     {
-        public bool enabled = true;
         public abstract Bounds bounds { get; }
         internal abstract bool Intersect(Ray ray, out float distance);
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
-            if (!enabled || !Intersect(ray, out float d) || d > maxDistance) return false;
+            if (!Intersect(ray, out float d) || d > maxDistance) return false;
             hitInfo = new RaycastHit { point = ray.GetPoint(d), distance = d, collider = this };
             return true;
         }
@@ -218,8 +217,8 @@ namespace UnityEngine
         public bool destroyOnStop;
         bool woken;
         float elapsed;
+        bool isPaused;
         public bool isPlaying { get; private set; }
-        public bool isPaused { get; private set; }
 
         public void Play()
         {
@@ -253,10 +252,7 @@ namespace UnityEngine
         }
     }
 
-    public class AudioClip : Object
-    {
-        public float length;
-    }
+    public class AudioClip : Object { }
 
     public class Font : Object { }
 
@@ -269,7 +265,6 @@ namespace UnityEngine
         public float pitch = 1f;
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
     }
 
     public class AnimationClip : Object

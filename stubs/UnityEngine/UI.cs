@@ -52,10 +52,7 @@ namespace UnityEngine.UI
         public UnityEvent onClick = new UnityEvent();
     }
 
-    public class Slider : Selectable
-    {
-        public float value;
-    }
+    public class Slider : Selectable { }
 
     public class Toggle : Selectable
     {
@@ -112,12 +109,7 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
 
-    public struct Scene
-    {
-        public string name { get; }
-        public int buildIndex { get; }
-        public Scene(string name, int buildIndex) { this.name = name; this.buildIndex = buildIndex; }
-    }
+    public struct Scene { }
 
     public static class SceneManager
     {
