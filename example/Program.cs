@@ -139,6 +139,13 @@ public static class Program
 
     static string V(Vector3 v) => string.Format(CultureInfo.InvariantCulture, "({0:F1},{1:F1},{2:F1})", v.x, v.y, v.z);
 
+    /// <summary>Where each thing shows on the screen, in pixels, for a finger to reach it.</summary>
+    static string OnScreen(IEnumerable<(string what, Transform where)> things) => string.Concat(things.Select(t =>
+    {
+        var p = Camera.main.WorldToScreenPoint(t.where.position);
+        return string.Format(CultureInfo.InvariantCulture, " {0}@({1:F0},{2:F0})", t.what, p.x, p.y);
+    }));
+
     static List<KeyValuePair<string, string>> Status()
     {
         var s = new List<KeyValuePair<string, string>>();
@@ -151,8 +158,8 @@ public static class Program
             Add("best", PlayerPrefs.GetInt("BestScore"));
             Add("soldiers", string.Join(",", gm.Soldiers.Select(u => u.GetType().Name + ":" + u.CurrentPv.ToString("F0", CultureInfo.InvariantCulture))));
             Add("mobs", string.Join(",", gm.Mobs.GroupBy(m => m.GetType().Name).Select(g => g.Key + ":" + g.Count())));
-            Add("crates", gm.Payloads.Count);
-            Add("pickups", gm.Collectibles.Count);
+            Add("crates", gm.Payloads.Count + OnScreen(gm.Payloads.Select(p => (p.Targetable ? "landed" : "falling", p.transform))));
+            Add("pickups", gm.Collectibles.Count + OnScreen(gm.Collectibles.Select(c => (c.GetType().Name.Replace("Collectible", ""), c.transform))));
             Add("waves", gm._nbWaveSpawed);
             Add("cursor", V(gm.Cursor.transform.position));
             var cam = Camera.main.transform;
