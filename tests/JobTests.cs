@@ -28,6 +28,22 @@ public class JobTests
         var music = GameObject.Find("UI").GetComponent<AudioSource>();
         Assert.Equal("GameMusic", music.clip.name);
         Assert.True(music.isPlaying && music.loop);
+        Engine.Run(35);
+        Assert.Equal(0f, fade.alpha);
+
+        // With next scene 0 the menu's own group fades out and the menu hides in the same scene.
+        Play.Menu();
+        var menu = GameObject.Find("UI").GetComponent<CanvasGroup>();
+        menu.GetComponent<StartOptions>().menuSettingsData.nextSceneIndex = 0;
+        Play.Click("StartButton");
+        Engine.Run(15);
+        Assert.InRange(menu.alpha, 0.3f, 0.7f);
+        Assert.True(Play.Shown("MenuPanel"));
+        Engine.Run(20);
+        Assert.Equal(0f, menu.alpha);
+        Assert.False(Play.Shown("MenuPanel"));
+        Engine.Run(30);
+        Assert.False(GameManager.Instance);
     }
 
     [Fact]
@@ -141,6 +157,11 @@ public class JobTests
         Assert.True(fired);
         Assert.False(zergling);
         Assert.Equal("10", gm._littleScore.GetComponent<Text>().text);
+
+        // With the first one dead, the marines take the next.
+        var next = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(12, 0, 3));
+        Engine.Run(60);
+        Assert.False(next);
     }
 
     [Fact]
@@ -241,6 +262,22 @@ public class JobTests
         fat.CurrentPv = 0;
         Engine.Run(1);
         Assert.Equal(3, gm.Collectibles.Count);
+
+        // Crates come fat only from the third difficulty step, a fifth of them at most.
+        int Fat(int waves)
+        {
+            gm._nbWaveSpawed = waves;
+            int count = 0;
+            for (int i = 0; i < 100; i++)
+            {
+                var c = Object.Instantiate(gm.templateAirDrop, new Vector3(-20, 0, 20), Quaternion.identity);
+                count += Play.Get<bool>(c.GetComponent<Payload>(), "_fat") ? 1 : 0;
+                Object.Destroy(c);
+            }
+            return count;
+        }
+        Assert.Equal(0, Fat(6));
+        Assert.InRange(Fat(30), 8, 35);
     }
 
     [Fact]
@@ -474,16 +511,22 @@ public class JobTests
         var bar = mob.LifeBar.GetComponent<LifeBar>()._bar;
         Assert.False(bar.GetComponent<Renderer>().enabled);
         mob.subPv(5, Damage.Type.NORMAL);
+        Engine.Run(60);
+        mob.subPv(5, Damage.Type.NORMAL);
         Engine.Run(85);
         Assert.True(bar.GetComponent<Renderer>().enabled);
         Engine.Run(10);
         Assert.False(bar.GetComponent<Renderer>().enabled);
 
-        var soldierBar = gm.Soldiers[0].LifeBar.GetComponent<LifeBar>()._bar.GetComponent<SpriteRenderer>();
-        Assert.Equal(new Color(0, 1, 0), soldierBar.color);
-        gm.Soldiers[0].subPv(85, Damage.Type.BRUT);
-        Engine.Run(1);
-        Assert.Equal(new Color(1, 0, 0), soldierBar.color);
+        // Of 100 pv: above 75 green, above 50 yellow, above 25 orange, else red.
+        var marine = gm.Soldiers[0];
+        var soldierBar = marine.LifeBar.GetComponent<LifeBar>()._bar.GetComponent<SpriteRenderer>();
+        foreach (var (pv, colour) in new[] { (76f, new Color(0, 1, 0)), (75f, new Color(1, 1, 0)), (50f, new Color(1, .5f, 0)), (25f, new Color(1, 0, 0)) })
+        {
+            marine.CurrentPv = pv;
+            Engine.Frame();
+            Assert.Equal(colour, soldierBar.color);
+        }
     }
 
     [Fact]
