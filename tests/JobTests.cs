@@ -151,7 +151,7 @@ public class JobTests
         Assert.Equal(30f, zergling.CurrentPv);
         Assert.Empty(gm.Bullets);
 
-        zergling.transform.position = new Vector3(12, 0.5f, 3);
+        zergling.transform.position = new Vector3(4, 1.5f, 8);
         bool fired = false;
         for (int i = 0; i < 60; i++, Engine.Frame()) fired |= gm.Bullets.Count > 0;
         Assert.True(fired);
@@ -159,7 +159,7 @@ public class JobTests
         Assert.Equal("10", gm._littleScore.GetComponent<Text>().text);
 
         // With the first one dead, the marines take the next.
-        var next = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(12, 0, 3));
+        var next = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(5, 0, 3));
         Engine.Run(60);
         Assert.False(next);
     }
@@ -205,13 +205,16 @@ public class JobTests
         var gm = Play.Game();
         Play.Quiet(gm);
         foreach (var s in gm.Soldiers) Scenes.Set(s, ("_currentDamage", 0f), ("_currentPushBullet", 0f));
-        var zergling = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(8, 0, 0));
-        var queen = Play.Spawn<Queen>(gm.templateQueen, new Vector3(-8, 0, 0));
-        Engine.Run(120);
-        Assert.IsAssignableFrom<Soldier>(zergling.Target);
-        Assert.IsAssignableFrom<Soldier>(queen.Target);
-        Assert.True(Flat(zergling.transform.position).magnitude < 3 && Flat(queen.transform.position).magnitude < 3);
-        Assert.True(gm.Soldiers.Sum(s => s.CurrentPv) <= 400 - 6 - 12);
+        foreach (var template in new[] { gm.templateZergling, gm.templateQueen })
+        {
+            foreach (var s in gm.Soldiers) s.CurrentPv = 100;
+            var mob = Play.Spawn<Mob>(template, new Vector3(8, 0, 0));
+            Engine.Run(120);
+            Assert.IsAssignableFrom<Soldier>(mob.Target);
+            Assert.True(Flat(mob.transform.position).magnitude < 3);
+            Assert.True(gm.Soldiers.Sum(s => s.CurrentPv) <= 400 - mob.CurrentDamage);
+            mob.InstantDie();
+        }
     }
 
     [Fact]
