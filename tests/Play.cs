@@ -13,7 +13,7 @@ public static class Play
     public static string PrefsFile;
 
     /// <summary>The menu scene, its first frames run; PlayerPrefs as given, else empty.</summary>
-    public static void Menu(bool keepPrefs = false, bool fps = false)
+    public static void Menu(bool keepPrefs = false)
     {
         if (!keepPrefs)
         {
@@ -21,7 +21,7 @@ public static class Play
         }
         Engine.Reset(PrefsFile);
         Engine.LogWriter = null;
-        IMGUIDebug.Debug = fps;
+        IMGUIDebug.Debug = false;
         Scenes.Register();
         Engine.Start(0);
         Engine.Run(2);
@@ -80,6 +80,6 @@ public static class Play
     {
         var gm = GameManager.Instance;
         gm.SpawnUnits(1, position, template);
-        return (T)(Unit)(typeof(Soldier).IsAssignableFrom(typeof(T)) ? (Unit)gm.Soldiers.Last() : gm.Mobs.Last());
+        return (T)(template.GetComponent<Soldier>() ? (Unit)gm.Soldiers.Last() : gm.Mobs.Last());
     }
 }
