@@ -158,6 +158,7 @@ public static class Program
             Add("best", PlayerPrefs.GetInt("BestScore"));
             Add("soldiers", string.Join(",", gm.Soldiers.Select(u => u.GetType().Name + ":" + u.CurrentPv.ToString("F0", CultureInfo.InvariantCulture))));
             Add("mobs", string.Join(",", gm.Mobs.GroupBy(m => m.GetType().Name).Select(g => g.Key + ":" + g.Count())));
+            Add("bullets", gm.Bullets.Count);
             Add("crates", gm.Payloads.Count + OnScreen(gm.Payloads.Select(p => (p.Targetable ? "landed" : "falling", p.transform))));
             Add("pickups", gm.Collectibles.Count + OnScreen(gm.Collectibles.Select(c => (c.GetType().Name.Replace("Collectible", ""), c.transform))));
             Add("waves", gm._nbWaveSpawed);
