@@ -62,15 +62,7 @@ public static class Play
     public static bool Shown(string name) => GameObject.Find(name) != null;
 
     /// <summary>A field by name, private or inherited.</summary>
-    public static T Get<T>(object target, string field)
-    {
-        for (var t = target.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(target);
-        }
-        throw new System.MissingFieldException(target.GetType().Name, field);
-    }
+    public static T Get<T>(object target, string field) => (T)Scenes.Field(target, field).GetValue(target);
 
     /// <summary>A method by name, private or inherited.</summary>
     public static object Call(object target, string method, params object[] args) =>
