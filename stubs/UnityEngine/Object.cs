@@ -46,16 +46,7 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject.dontDestroyOnLoad = true;
         }
 
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (var go in Engine.objects.ToArray())
-            {
-                if (!go.activeInHierarchy || go.destroyed) continue;
-                foreach (var c in go.components)
-                    if (c is T t && !c.destroyed) return t;
-            }
-            return null;
-        }
+        public static T FindObjectOfType<T>() where T : Object => Engine.Live<Component>().OfType<T>().FirstOrDefault();
     }
 
     public sealed class GameObject : Object
