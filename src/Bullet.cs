@@ -49,7 +49,7 @@ public class Bullet : MonoBehaviour
 
     void FixedUpdate()
     {
-        if (_target != null)
+        if ((MonoBehaviour)_target != null)
         {
             _targetPos = _target.transform.position;
             _targetRadius = _target.CapsuleRadius;
@@ -80,7 +80,7 @@ public class Bullet : MonoBehaviour
 
         if (distToTarget <= _targetRadius * _targetRadius)
         {
-            if (_target != null) { 
+            if ((MonoBehaviour)_target != null) {
                 _target.subPv(_damage, _typeDamage);
 
                 if (_repousseFactor > 0) {

@@ -93,7 +93,7 @@ public class Flammer : Soldier
 
     protected void Fire()
     {
-        if (_timerTir <= 0f && Target != null) {
+        if (_timerTir <= 0f && (MonoBehaviour)Target != null) {
             Shoot();
             // Cooldown is reset only when a shot actually fires.
             _timerTir = _currentCadenceTir;

@@ -32,7 +32,7 @@ public class Marine : Soldier
     override protected void Action()
     {
         // Firing needs the cooldown expired, a target, and no animation tempo pending.
-        if( this._timerTir <= 0.0f && this.Target != null && _tempoAnim <= 0.0f )
+        if( this._timerTir <= 0.0f && (MonoBehaviour)this.Target != null && _tempoAnim <= 0.0f )
         {
             // The ray only sees layers 12 (walls), 8 and 9, so other objects between marine and
             // target never block a shot.

@@ -28,7 +28,7 @@ public abstract class Mob : Unit
     private Vector3 _currentRot;
     private void UpdateRotation()
     {
-        if( this._target != null )
+        if( (MonoBehaviour)this._target != null )
         {
             Vector3 targetDir = (this._target.transform.position - this.transform.position);
             targetDir.y = 0;
@@ -51,7 +51,7 @@ public abstract class Mob : Unit
 
         // MOVE
 
-        if( this._target != null )
+        if( (MonoBehaviour)this._target != null )
         {
             float rcDirX = this._target.transform.position.x - this.transform.position.x;
             float rcDirZ = this._target.transform.position.z - this.transform.position.z;

@@ -11,7 +11,7 @@ public class Queen : Mob
 
     override protected void Action()
     {
-        if( this._timerTir <= 0.0f && this.Target != null )
+        if( this._timerTir <= 0.0f && (MonoBehaviour)this.Target != null )
         {
             Vector3 rcDir = this.Target.transform.position - this.transform.position;
             rcDir.y = 0;

@@ -112,7 +112,7 @@ public abstract class Soldier : Unit
             }
 
             //Target Dir
-            if (Target != null) {
+            if ((MonoBehaviour)Target != null) {
                 _toTarget = Target.transform.position - transform.position;
                 _toTarget.y = 0;
                 _torsoAngle = Vector3.SignedAngle(torso, _toTarget, Vector3.up);
@@ -321,7 +321,7 @@ public abstract class Soldier : Unit
     /// squared. It counts as true when there is no target.
     /// </summary>
     protected virtual bool isStillValidTarget() {
-        if (Target != null) {
+        if ((MonoBehaviour)Target != null) {
             Vector3 dist = Target.transform.position - transform.position;
             float targetRadius = Target.CapsuleRadius;
             float myRadius = CapsuleRadius;

@@ -70,7 +70,7 @@ public class Toad : Mob
         // Pulls the target toward the toad while the timeout lasts. The pull stops once the target
         // is within _minRangeGrab plus the toad's radius.
         if (_isReadyToGrab) {
-            if (Target != null && _timeOutGrab > 1f) {
+            if ((MonoBehaviour)Target != null && _timeOutGrab > 1f) {
                 float x = transform.position.x - Target.transform.position.x;
                 float z = transform.position.z - Target.transform.position.z;
                 float mag = x * x + z * z;
@@ -125,14 +125,14 @@ public class Toad : Mob
         }
 
         // Tongue tip stops 1.5 units short of the target, below ground at y -1 while aiming.
-        if (_isPreparingGrab && Target != null) { // Target
+        if (_isPreparingGrab && (MonoBehaviour)Target != null) { // Target
             Vector3 tongueTargetPos = new Vector3(Target.transform.position.x, -1f, Target.transform.position.z);
             Vector3 normDiritargetTong = Vector3.Normalize(tongueTargetPos - transform.position);
             normDiritargetTong.x *= 1.5f;
             normDiritargetTong.z *= 1.5f;
             tongueTargetPos = new Vector3(tongueTargetPos.x - normDiritargetTong.x, tongueTargetPos.y, tongueTargetPos.z - normDiritargetTong.z);
             Tong.position = Vector3.Lerp(Tong.position, tongueTargetPos, Time.deltaTime * 20);
-        } else if (_isGrabbing && Target != null) {
+        } else if (_isGrabbing && (MonoBehaviour)Target != null) {
             Vector3 tongueTargetPos = new Vector3(Target.transform.position.x, Tong.position.y, Target.transform.position.z);
             Vector3 normDiritargetTong = Vector3.Normalize(tongueTargetPos - transform.position) * 1.5f;
             Tong.position = new Vector3(tongueTargetPos.x - normDiritargetTong.x, tongueTargetPos.y, tongueTargetPos.z - normDiritargetTong.z);
@@ -150,7 +150,7 @@ public class Toad : Mob
 
         _timerTir -= Time.deltaTime;
 
-        if (Target != null) {
+        if ((MonoBehaviour)Target != null) {
             Vector3 distTar = _target.transform.position - transform.position;
             distTar.y = 0;
             float dist = distTar.sqrMagnitude;

@@ -52,7 +52,7 @@ public class JobTests
         Play.Menu();
         PlayerPrefs.SetInt("BestScore", 120);
         var gm = Play.Start();
-        Assert.Equal(4, gm.Soldiers.Count(s => s is Marine && Flat(s.transform.position).magnitude < 0.3f));
+        Assert.Equal(4, gm.Soldiers.Count(s => s is Marine && Flat(s.transform.position).magnitude < 1f));
         Assert.Equal("0", gm._littleScore.GetComponent<Text>().text);
         Assert.Equal("Best 120", gm._littleBestScore.GetComponent<Text>().text);
         Assert.Equal(Vector3.zero, gm.Cursor.transform.position);
@@ -111,6 +111,14 @@ public class JobTests
         Assert.True(Flat(gm.Barycenter.transform.position - gm.Cursor.transform.position).magnitude < 2f);
         Assert.True(camera.orthographicSize > size - 0.5f);
         Assert.True(gm.Soldiers[0].LifeBar.GetComponent<LifeBar>()._bar.GetComponent<Renderer>().enabled);
+        // The squad spreads: no two soldiers closer than their two radii.
+        foreach (var a in gm.Soldiers)
+            Assert.All(gm.Soldiers.Where(b => b != a), b => Assert.True(Flat(a.transform.position - b.transform.position).magnitude > 0.999f));
+
+        // Sent behind the wall (x 13 to 15), the squad stops at it.
+        gm.Cursor.transform.position = new Vector3(20, 0, 6);
+        Engine.Run(240);
+        Assert.All(gm.Soldiers, s => Assert.InRange(s.transform.position.x, 11f, 12.51f));
     }
 
     [Fact]
@@ -142,8 +150,10 @@ public class JobTests
     {
         var gm = Play.Game();
         Play.Quiet(gm);
+        // One marine: another one in its line of fire would let it shoot.
+        foreach (var s in gm.Soldiers.Skip(1).ToList()) s.InstantDie();
         gm.Cursor.transform.position = new Vector3(9, 0, 6);
-        foreach (var s in gm.Soldiers) s.transform.position = new Vector3(9, 1, 6);
+        gm.Soldiers[0].transform.position = new Vector3(9, 1, 6);
         var zergling = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(19.2f, 0, 6));
         Engine.Run(2);
         Scenes.Set(zergling, ("_currentSpeed", 0f));
@@ -158,10 +168,19 @@ public class JobTests
         Assert.False(zergling);
         Assert.Equal("10", gm._littleScore.GetComponent<Text>().text);
 
-        // With the first one dead, the marines take the next.
+        // With the first one dead, the marine takes the next; one that dies before the shot is
+        // let go, and a bullet whose target died flies on to where it was and goes away.
+        var marine = gm.Soldiers[0];
         var next = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(5, 0, 3));
-        Engine.Run(60);
-        Assert.False(next);
+        for (int i = 0; i < 60 && marine.Target != next; i++) Engine.Frame();
+        next.InstantDie();
+        next = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(5, 0, 3));
+        for (int i = 0; i < 60 && gm.Bullets.Count == 0; i++) Engine.Frame();
+        var bullet = Assert.Single(gm.Bullets);
+        next.InstantDie();
+        Engine.Run(30);
+        Assert.False(bullet);
+        Assert.Empty(Engine.Errors);
     }
 
     [Fact]
@@ -192,6 +211,12 @@ public class JobTests
         Engine.Run(12);
         Assert.True(target.CurrentPv < 30 && inCone.CurrentPv < 30);
         Assert.Equal(30f, behind.CurrentPv);
+        // Its target dead, it turns to another; one that dies at once is let go.
+        target.InstantDie();
+        for (int i = 0; i < 30 && (flamer.Target == target || flamer.Target == null); i++) Engine.Frame();
+        ((Mob)flamer.Target).InstantDie();
+        Engine.Run(12);
+        Assert.Empty(Engine.Errors);
 
         flamer.CurrentPv = 0;
         Engine.Run(2);
@@ -212,9 +237,14 @@ public class JobTests
             Engine.Run(120);
             Assert.IsAssignableFrom<Soldier>(mob.Target);
             Assert.True(Flat(mob.transform.position).magnitude < 3);
-            Assert.True(gm.Soldiers.Sum(s => s.CurrentPv) <= 400 - mob.CurrentDamage);
+            Assert.True(gm.Soldiers.Sum(s => s.CurrentPv) <= gm.Soldiers.Count * 100 - mob.CurrentDamage);
+            // Its soldier dead, it turns to another.
+            ((Soldier)mob.Target).InstantDie();
+            Engine.Run(30);
+            Assert.True((MonoBehaviour)mob.Target);
             mob.InstantDie();
         }
+        Assert.Empty(Engine.Errors);
     }
 
     [Fact]
@@ -307,7 +337,7 @@ public class JobTests
         var gm = Play.Game();
         Play.Quiet(gm);
         gm.AddScore(70);
-        gm.SpawnUnits(2, new Vector3(30, 0, 30), gm.templateZergling);
+        gm.SpawnUnits(15, Vector3.zero, gm.templateZergling);
         gm.createCollectible(new Vector3(-30, 0, 30));
         var crate = Object.Instantiate(gm.templateAirDrop, new Vector3(30, 0, -30), Quaternion.identity).GetComponent<Payload>();
         gm.Payloads.Add(crate);
@@ -328,6 +358,7 @@ public class JobTests
         Assert.Empty(gm.Payloads);
         Assert.Empty(gm.Collectibles);
         Assert.Empty(gm.Skulls);
+        Assert.All(gm.Soldiers, s => Assert.Equal(100f, s.CurrentPv));
         Assert.Equal(4, gm.Soldiers.Count);
         Assert.Equal("Best 70", gm._littleBestScore.GetComponent<Text>().text);
         Assert.False(Play.Shown("GameOver"));

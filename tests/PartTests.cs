@@ -122,6 +122,9 @@ public class PartTests
         Engine.Frame();
         Assert.Equal(85f, biter.Target.CurrentPv);
         Assert.Equal(Animator.StringToHash("Grabber_attack"), State(biter.GetComponentInChildren<Animator>()));
+        // A dead target is let go.
+        near.InstantDie();
+        Engine.Run(2);
         biter.InstantDie();
         Engine.Frame();
 
@@ -163,6 +166,14 @@ public class PartTests
         float before = Flat(pulled.transform.position, toad.transform.position);
         Engine.Run(12);
         Assert.InRange(Flat(pulled.transform.position, toad.transform.position), 0f, before / 3);
+        // A dead target is let go mid-pull, also on a frame without a physics step.
+        while (Engine.NextFrameHasFixedStep) Engine.Frame();
+        pulled.InstantDie();
+        Engine.Run(15);
+        anim.Play("Grabber_tongueprepare", -1, 0.76f);
+        Engine.Frame();
+        ((Soldier)toad.Target).InstantDie();
+        Engine.Run(3);
         Assert.Empty(Engine.Errors);
     }
 

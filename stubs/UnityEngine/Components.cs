@@ -37,8 +37,16 @@ namespace UnityEngine
 
     public abstract class Collider : Component
     {
+        /// <summary>A trigger takes part in raycasts but in no contact.</summary>
+        public bool isTrigger;
         public abstract Bounds bounds { get; }
         internal abstract bool Intersect(Ray ray, out float distance);
+
+        /// <summary>How far an upright capsule must move in the ground plane to leave this collider,
+        /// or zero when they do not overlap.</summary>
+        internal abstract Vector3 PushOut(CapsuleCollider body);
+
+        internal static bool HeightsOverlap(Bounds a, Bounds b) => a.min.y < b.max.y && b.min.y < a.max.y;
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
@@ -56,6 +64,16 @@ namespace UnityEngine
         public float height = 2f;
 
         public override Bounds bounds => new Bounds(transform.position, new Vector3(radius * 2f, Mathf.Max(height, radius * 2f), radius * 2f));
+
+        internal override Vector3 PushOut(CapsuleCollider body)
+        {
+            Vector3 d = body.transform.position - transform.position;
+            d.y = 0f;
+            float reach = radius + body.radius, dist = d.magnitude;
+            if (dist >= reach || !HeightsOverlap(bounds, body.bounds)) return Vector3.zero;
+            // Two centres on one point part along x.
+            return (dist > 1e-6f ? d / dist : Vector3.right) * (reach - dist);
+        }
 
         internal override bool Intersect(Ray ray, out float distance)
         {
@@ -112,6 +130,25 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Against the box's extent in the world's axes.</summary>
+        internal override Vector3 PushOut(CapsuleCollider body)
+        {
+            Bounds b = bounds;
+            Vector3 p = body.transform.position, min = b.min, max = b.max;
+            float r = body.radius;
+            if (!HeightsOverlap(b, body.bounds)) return Vector3.zero;
+            var d = new Vector3(p.x - Mathf.Clamp(p.x, min.x, max.x), 0f, p.z - Mathf.Clamp(p.z, min.z, max.z));
+            float dist = d.magnitude;
+            if (dist > 1e-6f) return dist < r ? d / dist * (r - dist) : Vector3.zero;
+            // The centre inside the box: out through the nearest side.
+            float left = p.x - min.x, right = max.x - p.x, back = p.z - min.z, front = max.z - p.z;
+            float least = Mathf.Min(Mathf.Min(left, right), Mathf.Min(back, front));
+            if (least == left) return new Vector3(-(left + r), 0f, 0f);
+            if (least == right) return new Vector3(right + r, 0f, 0f);
+            if (least == back) return new Vector3(0f, 0f, -(back + r));
+            return new Vector3(0f, 0f, front + r);
+        }
+
         internal override bool Intersect(Ray ray, out float distance)
         {
             // The ray in local space keeps its parameter, so the slab distances are world distances.
@@ -146,10 +183,15 @@ namespace UnityEngine
 
     public static class Physics
     {
-        /// <summary>Moves each body by its velocity and rests it on the ground plane (y = 0).</summary>
+        const int Iterations = 6;
+
+        /// <summary>Moves each body by its velocity and rests it on the ground plane (y = 0), then pushes
+        /// the bodies' capsules out of each other, half the overlap each, and out of the colliders
+        /// that have no body, in the ground plane.</summary>
         internal static void Step(float dt)
         {
-            foreach (var rb in Engine.Live<Rigidbody>())
+            var bodies = Engine.Live<Rigidbody>().ToList();
+            foreach (var rb in bodies)
             {
                 Vector3 p = rb.transform.position + rb.velocity * dt;
                 var capsule = rb.GetComponent<CapsuleCollider>();
@@ -160,6 +202,24 @@ namespace UnityEngine
                     if (rb.velocity.y < 0) rb.velocity = new Vector3(rb.velocity.x, 0f, rb.velocity.z);
                 }
                 rb.transform.position = p;
+            }
+
+            var solids = Engine.Live<Collider>().Where(c => !c.isTrigger).ToList();
+            var capsules = solids.OfType<CapsuleCollider>().Where(c => bodies.Any(rb => rb.gameObject == c.gameObject)).ToList();
+            var fixedOnes = solids.Where(c => c.GetComponent<Rigidbody>() == null).ToList();
+            // A few passes, as a solver iterates: parting one pair can push a body into a third.
+            for (int pass = 0; pass < Iterations; pass++)
+            {
+                for (int i = 0; i < capsules.Count; i++)
+                {
+                    for (int j = i + 1; j < capsules.Count; j++)
+                    {
+                        Vector3 push = capsules[j].PushOut(capsules[i]) * 0.5f;
+                        capsules[i].transform.position += push;
+                        capsules[j].transform.position -= push;
+                    }
+                    foreach (var wall in fixedOnes) capsules[i].transform.position += wall.PushOut(capsules[i]);
+                }
             }
         }
 

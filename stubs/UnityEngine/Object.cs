@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine's object model (UnityEngine): Object, GameObject, Component,
 // Behaviour, MonoBehaviour, Transform and the inspector attributes. Written for this project; the
 // messages they receive are sent by Engine.cs beside this file. A destroyed object compares equal
-// to null; its members keep answering with their last values.
+// to null, and reading a destroyed object's gameObject, transform or components throws
+// MissingReferenceException; a script's own fields and methods still answer.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,6 +19,12 @@ namespace UnityEngine
         {
             get => this is Component c && c.gameObject is GameObject go ? go._name : _name;
             set { if (this is Component c) c.gameObject._name = value; else _name = value; }
+        }
+
+        /// <summary>As the engine does, a destroyed object's engine members throw.</summary>
+        internal void Check()
+        {
+            if (destroyed) throw new MissingReferenceException("this " + GetType().Name + " has been destroyed: its gameObject, transform and components are gone");
         }
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
@@ -56,7 +63,15 @@ namespace UnityEngine
         internal bool live;
         internal bool dontDestroyOnLoad;
         public int layer;
-        public Transform transform { get; private set; }
+        internal readonly Transform tf;
+        public Transform transform
+        {
+            get
+            {
+                Check();
+                return tf;
+            }
+        }
 
         public GameObject() : this("New Game Object") { }
 
@@ -64,9 +79,9 @@ namespace UnityEngine
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
-            transform = types.Contains(typeof(RectTransform)) ? new RectTransform() : new Transform();
-            transform.gameObject = this;
-            components.Add(transform);
+            tf = types.Contains(typeof(RectTransform)) ? new RectTransform() : new Transform();
+            tf.owner = this;
+            components.Add(tf);
             Engine.Register(this);
             foreach (var t in types)
                 if (t != typeof(RectTransform) && t != typeof(Transform)) AddComponent(t);
@@ -75,16 +90,17 @@ namespace UnityEngine
         internal GameObject(Transform transform, string name)
         {
             this.name = name;
-            this.transform = transform;
-            transform.gameObject = this;
+            tf = transform;
+            transform.owner = this;
             components.Add(transform);
         }
 
         public bool activeSelf => active;
-        public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => active && (tf.parent == null || tf.parent.owner.activeInHierarchy);
 
         public void SetActive(bool value)
         {
+            Check();
             if (active == value) return;
             bool was = activeInHierarchy;
             active = value;
@@ -98,7 +114,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             var c = (Component)Activator.CreateInstance(type, true);
-            c.gameObject = this;
+            c.owner = this;
             components.Add(c);
             Engine.Added(c);
             return c;
@@ -106,6 +122,7 @@ namespace UnityEngine
 
         public T GetComponent<T>()
         {
+            Check();
             foreach (var c in components)
                 if (c is T t) return t;
             return default;
@@ -116,9 +133,9 @@ namespace UnityEngine
             if (!activeInHierarchy) return default;
             var own = GetComponent<T>();
             if (own != null) return own;
-            foreach (var child in transform.children)
+            foreach (var child in tf.children)
             {
-                var found = child.gameObject.GetComponentInChildren<T>();
+                var found = child.owner.GetComponentInChildren<T>();
                 if (found != null) return found;
             }
             return default;
@@ -126,6 +143,7 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>()
         {
+            Check();
             var list = new List<T>();
             Collect(list);
             return list.ToArray();
@@ -136,17 +154,30 @@ namespace UnityEngine
             if (!activeInHierarchy) return;
             foreach (var c in components)
                 if (c is T t) list.Add(t);
-            foreach (var child in transform.children) child.gameObject.Collect(list);
+            foreach (var child in tf.children) child.owner.Collect(list);
         }
 
         public static GameObject Find(string name) =>
             Engine.objects.FirstOrDefault(go => go.name == name && go.activeInHierarchy && !go.destroyed);
     }
 
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
+    }
+
     public class Component : Object
     {
         internal bool awoken, started, enabledActive;
-        public GameObject gameObject { get; internal set; }
+        internal GameObject owner;
+        public GameObject gameObject
+        {
+            get
+            {
+                Check();
+                return owner;
+            }
+        }
         public Transform transform => gameObject.transform;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
