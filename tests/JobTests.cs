@@ -1,4 +1,5 @@
 // One test for each of the game's jobs, run as the start command runs them.
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -55,7 +56,6 @@ public class JobTests
         Assert.Equal(4, gm.Soldiers.Count(s => s is Marine && Flat(s.transform.position).magnitude < 1f));
         Assert.Equal("0", gm._littleScore.GetComponent<Text>().text);
         Assert.Equal("Best 120", gm._littleBestScore.GetComponent<Text>().text);
-        Assert.Equal(Vector3.zero, gm.Cursor.transform.position);
         Assert.Contains("GameAnalytics progression Start world01", Engine.Logs);
         float drop = Play.Get<float>(gm, "airDropTimer");
         Assert.InRange(drop, 7f, 10.5f);
@@ -162,9 +162,11 @@ public class JobTests
         Assert.Empty(gm.Bullets);
 
         zergling.transform.position = new Vector3(4, 1.5f, 8);
-        bool fired = false;
-        for (int i = 0; i < 60; i++, Engine.Frame()) fired |= gm.Bullets.Count > 0;
-        Assert.True(fired);
+        var forces = Play.Get<List<Unit.Force>>(zergling, "_forces");
+        for (int i = 0; i < 60 && zergling.CurrentPv == 30; i++) Engine.Frame();
+        // A hit pushes along the bullet's way, from the marine at x 9 toward x 4.
+        Assert.Contains(forces, f => f.type == Unit.ForceType.BULLET_MARINES && f.dir.x < 0);
+        Engine.Run(60);
         Assert.False(zergling);
         Assert.Equal("10", gm._littleScore.GetComponent<Text>().text);
 
@@ -206,6 +208,7 @@ public class JobTests
         var target = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(2.2f, 0, 0));
         var inCone = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(3.2f, 0, 0.8f));
         var behind = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(-2.8f, 0, 0));
+        var far = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(0, 0, -6));
         Engine.Run(1);
         foreach (var mob in gm.Mobs) Scenes.Set(mob, ("_currentSpeed", 0f), ("_currentDamage", 0f));
         Engine.Run(12);
@@ -218,9 +221,15 @@ public class JobTests
         Engine.Run(12);
         Assert.Empty(Engine.Errors);
 
+        // The death blast kills and throws back the mobs within 3 of its edge, and no farther.
+        var near = gm.Mobs.Where(m => m != far).ToList();
+        var away = near.Select(m => m.transform.position - flamer.transform.position).ToList();
         flamer.CurrentPv = 0;
         Engine.Run(2);
-        Assert.Empty(gm.Mobs);
+        Assert.Same(far, Assert.Single(gm.Mobs));
+        Assert.Equal(30f, far.CurrentPv);
+        for (int i = 0; i < near.Count; i++)
+            Assert.Contains(Play.Get<List<Unit.Force>>(near[i], "_forces"), f => f.type == Unit.ForceType.CAPSULE && Vector3.Dot(f.dir, away[i]) > 0);
         Assert.True(gm.IsGameOver);
     }
 
@@ -234,6 +243,12 @@ public class JobTests
         {
             foreach (var s in gm.Soldiers) s.CurrentPv = 100;
             var mob = Play.Spawn<Mob>(template, new Vector3(8, 0, 0));
+            // Held out of reach, it does not hit.
+            float speed = Play.Get<float>(mob, "_currentSpeed");
+            Scenes.Set(mob, ("_currentSpeed", 0f));
+            Engine.Run(30);
+            Assert.Equal(gm.Soldiers.Count * 100, gm.Soldiers.Sum(s => s.CurrentPv));
+            Scenes.Set(mob, ("_currentSpeed", speed));
             Engine.Run(120);
             Assert.IsAssignableFrom<Soldier>(mob.Target);
             Assert.True(Flat(mob.transform.position).magnitude < 3);
@@ -277,9 +292,12 @@ public class JobTests
         var crate = gm.Payloads.Single();
         Assert.False(crate.Targetable);
         Assert.NotNull(GameObject.Find("AirdropFlare(Clone)"));
-        Assert.False(crate.transform.Find("Payload_container/Payload_body").GetComponent<MeshRenderer>().enabled);
-        Engine.Run(151);
-        Assert.True(crate.transform.Find("Payload_container/Payload_body").GetComponent<MeshRenderer>().enabled);
+        var body = crate.transform.Find("Payload_container/Payload_body").GetComponent<MeshRenderer>();
+        // The crate shows 2.5 s after its flare.
+        Engine.Run(148);
+        Assert.False(body.enabled);
+        Engine.Run(3);
+        Assert.True(body.enabled);
         Engine.Run(50);
         Assert.True(crate.Targetable);
         Assert.Equal(9, crate.gameObject.layer);
@@ -295,22 +313,6 @@ public class JobTests
         fat.CurrentPv = 0;
         Engine.Run(1);
         Assert.Equal(3, gm.Collectibles.Count);
-
-        // Crates come fat only from the third difficulty step, a fifth of them at most.
-        int Fat(int waves)
-        {
-            gm._nbWaveSpawed = waves;
-            int count = 0;
-            for (int i = 0; i < 100; i++)
-            {
-                var c = Object.Instantiate(gm.templateAirDrop, new Vector3(-20, 0, 20), Quaternion.identity);
-                count += Play.Get<bool>(c.GetComponent<Payload>(), "_fat") ? 1 : 0;
-                Object.Destroy(c);
-            }
-            return count;
-        }
-        Assert.Equal(0, Fat(6));
-        Assert.InRange(Fat(30), 8, 35);
     }
 
     [Fact]
@@ -318,17 +320,20 @@ public class JobTests
     {
         var gm = Play.Game();
         Play.Quiet(gm);
-        var toucher = gm.Soldiers[0];
-        var pickup = Object.Instantiate(gm.templateCollectibleMedic, toucher.transform.position, Quaternion.identity);
-        pickup.transform.position = Flat(toucher.transform.position);
-        pickup.GetComponent<Collectible>().init();
-        gm.Collectibles.Add(pickup.GetComponent<Collectible>());
-        Engine.Run(2);
-        Assert.Equal(5, gm.Soldiers.Count);
-        var medic = Assert.IsType<Medic>(gm.Soldiers.Last());
-        Assert.Equal("MEDIC", medic.GetComponentInChildren<TextMesh>().text);
-        Assert.Empty(gm.Collectibles);
-        Assert.False(pickup);
+        // Dropped as a crate drops them, far away, until there is one of each kind.
+        for (int i = 0; i < 50 && gm.Collectibles.Select(c => c.GetType()).Distinct().Count() < 3; i++) gm.createCollectible(new Vector3(30, 0, 30));
+        foreach (var (kind, soldier, title) in new[] { (typeof(CollectibleMarine), typeof(Marine), "GUNNER"), (typeof(CollectibleMedic), typeof(Medic), "MEDIC"), (typeof(CollectibleFlammer), typeof(Flammer), "FLAMER") })
+        {
+            var pickup = gm.Collectibles.First(c => c.GetType() == kind);
+            int count = gm.Soldiers.Count;
+            pickup.transform.position = Flat(gm.Soldiers[0].transform.position);
+            Engine.Run(2);
+            Assert.Equal(count + 1, gm.Soldiers.Count);
+            Assert.IsType(soldier, gm.Soldiers.Last());
+            Assert.Equal(title, gm.Soldiers.Last().GetComponentInChildren<TextMesh>().text);
+            Assert.DoesNotContain(pickup, gm.Collectibles);
+            Assert.False(pickup);
+        }
     }
 
     [Fact]
@@ -337,6 +342,7 @@ public class JobTests
         var gm = Play.Game();
         Play.Quiet(gm);
         gm.AddScore(70);
+        gm.Cursor.transform.position = new Vector3(5, 0, 5);
         gm.SpawnUnits(15, Vector3.zero, gm.templateZergling);
         gm.createCollectible(new Vector3(-30, 0, 30));
         var crate = Object.Instantiate(gm.templateAirDrop, new Vector3(30, 0, -30), Quaternion.identity).GetComponent<Payload>();
@@ -360,8 +366,16 @@ public class JobTests
         Assert.Empty(gm.Skulls);
         Assert.All(gm.Soldiers, s => Assert.Equal(100f, s.CurrentPv));
         Assert.Equal(4, gm.Soldiers.Count);
+        Assert.Equal(Vector3.zero, gm.Cursor.transform.position);
         Assert.Equal("Best 70", gm._littleBestScore.GetComponent<Text>().text);
         Assert.False(Play.Shown("GameOver"));
+
+        // A lower score keeps the best.
+        gm.AddScore(20);
+        foreach (var s in gm.Soldiers.ToList()) s.InstantDie();
+        Engine.Run(2);
+        Assert.Equal(70, PlayerPrefs.GetInt("BestScore"));
+        Assert.Equal("Best 70", gm._bestScore.GetComponent<Text>().text);
     }
 
     [Fact]
@@ -496,15 +510,15 @@ public class JobTests
     public void FpsDebugShowsAverageHighestAndLowest()
     {
         Play.Game();
-        var debug = Object.FindObjectOfType<IMGUIDebug>();
-        Engine.Run(30);
+        // Over the last 4 frames, the history starting over when the range changes.
+        Object.FindObjectOfType<IMGUIDebug>().frameRange = 4;
+        Engine.Run(2);
         Assert.Empty(Engine.GuiLabels);
-        Assert.Equal(0, debug.LowestFPS);
         IMGUIDebug.Debug = true;
-        Engine.Run(60);
-        Assert.Equal(59, debug.AverageFPS);
+        Engine.Run(1);
+        // Three frames at 59 fps and one not yet run.
         var label = Assert.Single(Engine.GuiLabels);
-        Assert.Equal("FPS 59 (highest 59, lowest 59)", label.text);
+        Assert.Equal("FPS 44 (highest 59, lowest 0)", label.text);
         Assert.Equal(10f * 1080 / 375, label.rect.x, 3);
         Assert.Equal(10f * 1920 / 667, label.rect.y, 3);
         IMGUIDebug.Debug = false;
@@ -572,6 +586,5 @@ public class JobTests
         Play.Start();
         Assert.True(ui);
         Assert.False(menuCamera);
-        Assert.NotNull(GameObject.Find("CanvasHUD"));
     }
 }

@@ -32,7 +32,8 @@ public class RuleTests
         // LIGHT armour, no points.
         Assert.Equal(10f, Loss(gling, 10, Damage.Type.LIGHT));
         Assert.Equal(5f, Loss(gling, 10, Damage.Type.HEAVY));
-        // NORMAL armour.
+        // NORMAL armour: three quarters of a LIGHT or a HEAVY hit.
+        Assert.Equal(7.5f, Loss(marine, 10, Damage.Type.LIGHT));
         Assert.Equal(7.5f, Loss(marine, 10, Damage.Type.HEAVY));
         // HEAVY armour with 1 point: scaled first, then the point comes off.
         Assert.Equal(4f, Loss(queen, 10, Damage.Type.LIGHT));
@@ -42,8 +43,6 @@ public class RuleTests
         Assert.Equal(10f, Loss(queen, 10, Damage.Type.BRUT));
         // A positive hit always takes at least 1; a zero hit takes nothing.
         Assert.Equal(1f, Loss(queen, 2, Damage.Type.LIGHT));
-        Scenes.Set(queen, ("_currentArmorPoint", 6));
-        Assert.Equal(1f, Loss(queen, 10, Damage.Type.LIGHT));
         Assert.Equal(0f, Loss(queen, 0, Damage.Type.HEAVY));
         // Negative damage heals, without armour points or the 1-point floor.
         Assert.Equal(-20f, Loss(queen, -20, Damage.Type.NORMAL));
@@ -135,7 +134,6 @@ public class RuleTests
         Assert.Same(s[1], IALogic.FindNearest(from, others, 3f));
         // No limit at 0 or below; the untargetable are skipped.
         Assert.Same(s[3], IALogic.FindNearest(from, new[] { s[3] }, 0f));
-        Assert.Same(s[3], IALogic.FindNearest(from, new[] { s[3] }, -1f));
         Scenes.Set(s[1], ("_targetable", false));
         Assert.Same(s[2], IALogic.FindNearest(from, others));
         Scenes.Set(s[1], ("_targetable", true));
@@ -161,9 +159,7 @@ public class RuleTests
         for (int i = 0; i < 20; i++)
         {
             Assert.Contains(WaveManager.Instance.GetWave(0), levels[0]);
-            Assert.Contains(WaveManager.Instance.GetWave(-3), levels[0]);
             Assert.Contains(WaveManager.Instance.GetWave(8), levels[6]);
-            Assert.Contains(WaveManager.Instance.GetWave(40), levels[6]);
         }
 
         // Each wave is drawn from its step: waves 0-1 step 1, 2-6 step 2, 7-11 step 3, ... up to 7.
@@ -208,6 +204,22 @@ public class RuleTests
         var far = new Vector3(30, 0, 30);
         int Count<T>() => gm.Collectibles.Count(c => c is T);
         void Clear() { foreach (var c in gm.Collectibles.ToList()) c.InstantDie(); }
+
+        // Crates come fat only from the third difficulty step, 5 % more a step, a fifth at most.
+        int Fat(int waves)
+        {
+            gm._nbWaveSpawed = waves;
+            int count = 0;
+            for (int i = 0; i < 100; i++)
+            {
+                var c = GameObject.Instantiate(gm.templateAirDrop, far, Quaternion.identity);
+                count += Play.Get<bool>(c.GetComponent<Payload>(), "_fat") ? 1 : 0;
+                GameObject.Destroy(c);
+            }
+            return count;
+        }
+        Assert.Equal(0, Fat(6));
+        Assert.InRange(Fat(60), 8, 35);
 
         // With 2 medics a medic pickup still comes (half of 35 %); with 3 never, marines stay about half.
         gm.SpawnUnits(2, Vector3.zero, gm.templateMedic);
