@@ -39,7 +39,6 @@ namespace UnityEngine
     {
         /// <summary>A trigger takes part in raycasts but in no contact.</summary>
         public bool isTrigger;
-        public abstract Bounds bounds { get; }
         internal abstract bool Intersect(Ray ray, out float distance);
 
         /// <summary>How far an upright capsule must move in the ground plane to leave this collider,
@@ -63,7 +62,7 @@ namespace UnityEngine
         public float radius = 0.5f;
         public float height = 2f;
 
-        public override Bounds bounds => new Bounds(transform.position, new Vector3(radius * 2f, Mathf.Max(height, radius * 2f), radius * 2f));
+        public Bounds bounds => new Bounds(transform.position, new Vector3(radius * 2f, Mathf.Max(height, radius * 2f), radius * 2f));
 
         internal override Vector3 PushOut(CapsuleCollider body)
         {
@@ -111,10 +110,10 @@ namespace UnityEngine
     /// <summary>A box in the object's own space, turned and scaled with it.</summary>
     public class BoxCollider : Collider
     {
-        public Vector3 center = Vector3.zero;
-        public Vector3 size = Vector3.one;
+        Vector3 center = Vector3.zero;
+        Vector3 size = Vector3.one;
 
-        public override Bounds bounds
+        internal Bounds bounds
         {
             get
             {
@@ -272,13 +271,12 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public bool playOnAwake = true;
-        public bool loop;
         public float duration = 1f;
         public bool destroyOnStop;
         bool woken;
         float elapsed;
         bool isPaused;
-        public bool isPlaying { get; private set; }
+        bool isPlaying;
 
         public void Play()
         {
@@ -308,7 +306,7 @@ namespace UnityEngine
             }
             if (!isPlaying) return;
             elapsed += dt;
-            if (!loop && elapsed >= duration) Stop();
+            if (elapsed >= duration) Stop();
         }
     }
 

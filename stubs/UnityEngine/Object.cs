@@ -38,7 +38,6 @@ namespace UnityEngine
         public override bool Equals(object o) => o is Object other ? this == other : o == null && IsNull(this);
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
 
-        public static T Instantiate<T>(T original) where T : Object => Engine.Instantiate(original, null, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             Engine.Instantiate(original, position, rotation, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object =>
@@ -73,8 +72,6 @@ namespace UnityEngine
             }
         }
 
-        public GameObject() : this("New Game Object") { }
-
         /// <summary>A RectTransform among the types takes the Transform's place, as on UI objects.</summary>
         public GameObject(string name, params Type[] types)
         {
@@ -96,7 +93,7 @@ namespace UnityEngine
         }
 
         public bool activeSelf => active;
-        public bool activeInHierarchy => active && (tf.parent == null || tf.parent.owner.activeInHierarchy);
+        internal bool activeInHierarchy => active && (tf.parent == null || tf.parent.owner.activeInHierarchy);
 
         public void SetActive(bool value)
         {
@@ -111,7 +108,7 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
-        public Component AddComponent(Type type)
+        internal Component AddComponent(Type type)
         {
             var c = (Component)Activator.CreateInstance(type, true);
             c.owner = this;
@@ -128,7 +125,7 @@ namespace UnityEngine
             return default;
         }
 
-        public T GetComponentInChildren<T>()
+        internal T GetComponentInChildren<T>()
         {
             if (!activeInHierarchy) return default;
             var own = GetComponent<T>();
@@ -161,9 +158,9 @@ namespace UnityEngine
             Engine.objects.FirstOrDefault(go => go.name == name && go.activeInHierarchy && !go.destroyed);
     }
 
-    public class MissingReferenceException : Exception
+    internal class MissingReferenceException : Exception
     {
-        public MissingReferenceException(string message) : base(message) { }
+        internal MissingReferenceException(string message) : base(message) { }
     }
 
     public class Component : Object
@@ -202,15 +199,13 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction { }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal IEnumerator routine;
         internal MonoBehaviour owner;
@@ -253,7 +248,7 @@ namespace UnityEngine
         public Vector3 localPosition { get => lp; set => lp = value; }
         public Quaternion localRotation { get => lr; set => lr = value; }
         public Vector3 localScale { get => ls; set => ls = value; }
-        public Transform root => _parent == null ? this : _parent.root;
+        internal Transform root => _parent == null ? this : _parent.root;
 
         public Transform parent
         {
@@ -296,16 +291,16 @@ namespace UnityEngine
             set => rotation = Quaternion.Euler(value);
         }
 
-        public Vector3 lossyScale => _parent == null ? ls : Vector3.Scale(_parent.lossyScale, ls);
+        internal Vector3 lossyScale => _parent == null ? ls : Vector3.Scale(_parent.lossyScale, ls);
         public Vector3 forward => rotation * Vector3.forward;
 
-        public Vector3 TransformPoint(Vector3 p)
+        internal Vector3 TransformPoint(Vector3 p)
         {
             Vector3 inParent = lp + lr * Vector3.Scale(ls, p);
             return _parent == null ? inParent : _parent.TransformPoint(inParent);
         }
 
-        public Vector3 InverseTransformPoint(Vector3 world)
+        internal Vector3 InverseTransformPoint(Vector3 world)
         {
             Vector3 inParent = _parent == null ? world : _parent.InverseTransformPoint(world);
             Vector3 v = Quaternion.Inverse(lr) * (inParent - lp);
@@ -340,17 +335,17 @@ namespace UnityEngine
         public Rect rect => new Rect(-sizeDelta.x * 0.5f, -sizeDelta.y * 0.5f, sizeDelta.x, sizeDelta.y);
     }
 
-    public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
+    public enum RuntimeInitializeLoadType { BeforeSceneLoad }
 
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
     {
-        public RuntimeInitializeLoadType loadType;
+        internal RuntimeInitializeLoadType loadType;
         public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
     }
 
     public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
+    public sealed class SpaceAttribute : Attribute { public SpaceAttribute(float height) { } }
     public sealed class SerializeField : Attribute { }
     public sealed class HideInInspector : Attribute { }
     public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }

@@ -18,7 +18,7 @@ namespace UnityEngine.Events
     {
         readonly List<Action<T0>> listeners = new List<Action<T0>>();
         public void AddListener(Action<T0> call) => listeners.Add(call);
-        public void Invoke(T0 arg) { foreach (var l in listeners.ToArray()) l(arg); }
+        internal void Invoke(T0 arg) { foreach (var l in listeners.ToArray()) l(arg); }
     }
 }
 
@@ -82,7 +82,6 @@ namespace UnityEngine.EventSystems
 
     public struct RaycastResult
     {
-        public GameObject gameObject;
         public Vector3 worldPosition;
     }
 
@@ -90,7 +89,7 @@ namespace UnityEngine.EventSystems
     {
         public Vector2 position;
         public RaycastResult pointerCurrentRaycast;
-        public PointerEventData(EventSystem eventSystem) { }
+        internal PointerEventData() { }
     }
 
     public class EventSystem : MonoBehaviour
@@ -107,7 +106,7 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene { }
 
