@@ -51,12 +51,13 @@ namespace UnityEngine
             new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         internal static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 
+        /// <summary>Degrees between the two directions: the arccosine of the dot of the unit vectors,
+        /// clamped to [-1, 1] against rounding; 0 when either has no length.</summary>
         internal static float Angle(Vector3 from, Vector3 to)
         {
-            float d = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (d < 1e-15f) return 0f;
-            float c = Mathf.Clamp(Dot(from, to) / d, -1f, 1f);
-            return (float)Math.Acos(c) * Mathf.Rad2Deg;
+            Vector3 a = from.normalized, b = to.normalized;
+            if (a == zero || b == zero) return 0f;
+            return (float)Math.Acos(Mathf.Clamp(Dot(a, b), -1f, 1f)) * Mathf.Rad2Deg;
         }
         public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
         {
@@ -71,26 +72,26 @@ namespace UnityEngine
         public static Vector3 ClampMagnitude(Vector3 v, float max) =>
             v.sqrMagnitude > max * max ? v.normalized * max : v;
 
-        /// <summary>Critically damped spring toward target, reaching it in about smoothTime.</summary>
+        /// <summary>One step of Time.deltaTime along a critically damped spring toward target,
+        /// x'' = -w²(x - target) - 2w x' with w = 2 / smoothTime, from current at velocity; velocity
+        /// comes back as it is at the end of the step. With c = current - target and k = velocity + w c,
+        /// the exact solution is x(t) = target + (c + k t) e^(-w t) and v(t) = (velocity - w k t) e^(-w t).</summary>
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 velocity, float smoothTime)
         {
             float dt = Time.deltaTime;
-            if (dt <= 0f) return current;
-            smoothTime = Math.Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float x = omega * dt;
-            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-            Vector3 change = current - target;
-            Vector3 temp = (velocity + change * omega) * dt;
-            velocity = (velocity - temp * omega) * exp;
-            Vector3 result = target + (change + temp) * exp;
-            // No overshoot past the target.
-            if (Dot(target - current, result - target) > 0)
+            if (dt == 0f) return current;
+            if (smoothTime <= 0f)
             {
-                result = target;
+                // An infinitely stiff spring: at the target at once, and at rest.
                 velocity = zero;
+                return target;
             }
-            return result;
+            float w = 2f / smoothTime;
+            float decay = (float)Math.Exp(-w * dt);
+            Vector3 c = current - target;
+            Vector3 k = velocity + c * w;
+            velocity = (velocity - k * (w * dt)) * decay;
+            return target + (c + k * dt) * decay;
         }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
@@ -268,25 +269,31 @@ namespace UnityEngine
         public Vector3 GetPoint(float distance) => origin + direction * distance;
     }
 
+    /// <summary>The points p with n·p + d = 0: the plane through a point, across a normal n. The
+    /// normal keeps its length, which changes no ray's t.</summary>
     public struct Plane
     {
-        Vector3 normal;
-        float distance;
-        public Plane(Vector3 inNormal, Vector3 inPoint)
+        readonly Vector3 n;
+        readonly float d;
+
+        public Plane(Vector3 normal, Vector3 point)
         {
-            normal = inNormal.normalized;
-            distance = -Vector3.Dot(normal, inPoint);
+            n = normal;
+            d = -Vector3.Dot(normal, point);
         }
+
+        /// <summary>The ray o + t dir meets the plane where n·(o + t dir) + d = 0, at
+        /// t = -(n·o + d) / (n·dir): enter is t, and the hit counts when t > 0, ahead of the origin.
+        /// A ray running parallel never meets it: false, with enter 0.</summary>
         public bool Raycast(Ray ray, out float enter)
         {
-            float along = Vector3.Dot(ray.direction, normal);
-            float from = -Vector3.Dot(ray.origin, normal) - distance;
-            if (Math.Abs(along) < 1e-6f)
+            float across = Vector3.Dot(n, ray.direction);
+            if (across == 0f)
             {
                 enter = 0f;
                 return false;
             }
-            enter = from / along;
+            enter = -(Vector3.Dot(n, ray.origin) + d) / across;
             return enter > 0f;
         }
     }
