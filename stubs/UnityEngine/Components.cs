@@ -1,7 +1,9 @@
 // Stand-in for the Unity engine's built-in components (UnityEngine): an orthographic Camera,
-// colliders and raycasts, a Rigidbody moved by a plain physics step, renderers, text mesh,
-// particle system and audio source placeholders, and an Animator whose states run over their clip
-// lengths. Written for this project; nothing is drawn or heard.
+// colliders, a Rigidbody, and Physics (its raycast, and a plain step that moves the bodies and
+// pushes their capsules apart and out of walls); renderers with their Material, a text mesh, a
+// CanvasGroup, particle system and audio source placeholders with the AudioClip and Font assets,
+// and an Animator whose states run over their clip lengths. Written for this project; nothing is
+// drawn or heard.
 using System;
 using System.Collections.Generic;
 using System.Linq;

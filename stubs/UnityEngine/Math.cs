@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's math types (UnityEngine): vectors, quaternions, Mathf, Rect,
-// Bounds, Color, Ray, Plane and Random, as the game's scripts call them. Written for this project.
+// Bounds, Color, Ray, Plane, RaycastHit and Random, as the game's scripts call them. Written for
+// this project.
 using System;
 
 namespace UnityEngine

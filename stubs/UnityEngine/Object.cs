@@ -1,8 +1,9 @@
 // Stand-in for the Unity engine's object model (UnityEngine): Object, GameObject, Component,
-// Behaviour, MonoBehaviour, Transform and the inspector attributes. Written for this project; the
-// messages they receive are sent by Engine.cs beside this file. A destroyed object compares equal
-// to null, and reading a destroyed object's gameObject, transform or components throws
-// MissingReferenceException; a script's own fields and methods still answer.
+// Behaviour, MonoBehaviour with its coroutines (Coroutine, WaitForSeconds), ScriptableObject,
+// Transform and RectTransform, the inspector attributes and RuntimeInitializeOnLoadMethod. Written
+// for this project; the messages they receive are sent by Engine.cs beside this file. A destroyed
+// object compares equal to null, and reading a destroyed object's gameObject, transform or
+// components throws MissingReferenceException; a script's own fields and methods still answer.
 using System;
 using System.Collections;
 using System.Collections.Generic;

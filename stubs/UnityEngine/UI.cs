@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's UI, event system, scene manager and audio mixer
-// (UnityEngine.UI, .EventSystems, .SceneManagement, .Audio, .Events). Written for this project;
+// Stand-in for the Unity engine's UnityEvent, UI, event system, scene manager and audio mixer
+// (UnityEngine.Events, .UI, .EventSystems, .SceneManagement, .Audio). Written for this project;
 // widgets hold their state and a host clicks them.
 using System;
 using System.Collections.Generic;
