@@ -52,8 +52,8 @@ namespace UnityEngine
             new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         internal static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 
-        /// <summary>Degrees between the two directions: the arccosine of the dot of the unit vectors,
-        /// clamped to [-1, 1] against rounding; 0 when either has no length.</summary>
+        /// <summary>Degrees between the two directions: the arccosine of the dot of the unit
+        /// vectors, clamped to [-1, 1] against rounding; 0 when either has no length.</summary>
         internal static float Angle(Vector3 from, Vector3 to)
         {
             Vector3 a = from.normalized, b = to.normalized;
@@ -74,9 +74,10 @@ namespace UnityEngine
             v.sqrMagnitude > max * max ? v.normalized * max : v;
 
         /// <summary>One step of Time.deltaTime along a critically damped spring toward target,
-        /// x'' = -w²(x - target) - 2w x' with w = 2 / smoothTime, from current at velocity; velocity
-        /// comes back as it is at the end of the step. With c = current - target and k = velocity + w c,
-        /// the exact solution is x(t) = target + (c + k t) e^(-w t) and v(t) = (velocity - w k t) e^(-w t).</summary>
+        /// x'' = -w²(x - target) - 2w x' with w = 2 / smoothTime, from current at velocity;
+        /// velocity comes back as it is at the end of the step. With c = current - target and
+        /// k = velocity + w c, the exact solution is x(t) = target + (c + k t) e^(-w t) and
+        /// v(t) = (velocity - w k t) e^(-w t).</summary>
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 velocity, float smoothTime)
         {
             float dt = Time.deltaTime;
@@ -284,8 +285,8 @@ namespace UnityEngine
         }
 
         /// <summary>The ray o + t dir meets the plane where n·(o + t dir) + d = 0, at
-        /// t = -(n·o + d) / (n·dir): enter is t, and the hit counts when t > 0, ahead of the origin.
-        /// A ray running parallel never meets it: false, with enter 0.</summary>
+        /// t = -(n·o + d) / (n·dir): enter is t, and the hit counts when t > 0, ahead of the
+        /// origin. A ray running parallel never meets it: false, with enter 0.</summary>
         public bool Raycast(Ray ray, out float enter)
         {
             float across = Vector3.Dot(n, ray.direction);
