@@ -39,18 +39,17 @@ namespace UnityEngine
         public override bool Equals(object o) => o is Object other ? this == other : o == null && IsNull(this);
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
+        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation) =>
             Engine.Instantiate(original, position, rotation, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object =>
+        public static GameObject Instantiate(GameObject original, Transform parent) =>
             Engine.Instantiate(original, null, null, parent);
 
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t) => Engine.QueueDestroy(obj, t);
+        public static void Destroy(GameObject obj) => Destroy(obj, 0f);
+        public static void Destroy(GameObject obj, float t) => Engine.QueueDestroy(obj, t);
 
-        public static void DontDestroyOnLoad(Object target)
+        public static void DontDestroyOnLoad(GameObject target)
         {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.dontDestroyOnLoad = true;
+            if (target != null) target.transform.root.gameObject.dontDestroyOnLoad = true;
         }
 
         public static T FindObjectOfType<T>() where T : Object => Engine.Live<Component>().OfType<T>().FirstOrDefault();
