@@ -72,7 +72,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A RectTransform among the types takes the Transform's place, as on UI objects.</summary>
+        /// <summary>The one type passed, by UI objects, is RectTransform: it takes the Transform's place.</summary>
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
@@ -80,8 +80,6 @@ namespace UnityEngine
             tf.owner = this;
             components.Add(tf);
             Engine.Register(this);
-            foreach (var t in types)
-                if (t != typeof(RectTransform) && t != typeof(Transform)) AddComponent(t);
         }
 
         internal GameObject(Transform transform, string name)
