@@ -169,7 +169,8 @@ public class PartTests
         // A dead target is let go mid-pull, also on a frame without a physics step.
         while (Engine.NextFrameHasFixedStep) Engine.Frame();
         pulled.InstantDie();
-        Engine.Run(15);
+        // And while the tongue gets ready, just after the toad took a new target.
+        while (Play.Get<float>(toad, "_timerFindTarget") < 0.15f) Engine.Frame();
         anim.Play("Grabber_tongueprepare", -1, 0.76f);
         Engine.Frame();
         ((Soldier)toad.Target).InstantDie();
