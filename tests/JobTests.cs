@@ -174,7 +174,7 @@ public class JobTests
         // let go, and a bullet whose target died flies on to where it was and goes away.
         var marine = gm.Soldiers[0];
         var next = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(5, 0, 3));
-        for (int i = 0; i < 60 && marine.Target != next; i++) Engine.Frame();
+        for (int i = 0; i < 60 && (MonoBehaviour)marine.Target != next; i++) Engine.Frame();
         next.InstantDie();
         next = Play.Spawn<Zergling>(gm.templateZergling, new Vector3(5, 0, 3));
         for (int i = 0; i < 60 && gm.Bullets.Count == 0; i++) Engine.Frame();
@@ -216,7 +216,7 @@ public class JobTests
         Assert.Equal(30f, behind.CurrentPv);
         // Its target dead, it turns to another; one that dies at once is let go.
         target.InstantDie();
-        for (int i = 0; i < 30 && (flamer.Target == target || flamer.Target == null); i++) Engine.Frame();
+        for (int i = 0; i < 30 && !(MonoBehaviour)flamer.Target; i++) Engine.Frame();
         ((Mob)flamer.Target).InstantDie();
         Engine.Run(12);
         Assert.Empty(Engine.Errors);
