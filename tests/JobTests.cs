@@ -216,7 +216,7 @@ public class JobTests
         Assert.Equal(30f, behind.CurrentPv);
         // Its target dead, it turns to another; one that dies at once is let go.
         target.InstantDie();
-        for (int i = 0; i < 30 && !(MonoBehaviour)flamer.Target; i++) Engine.Frame();
+        for (int i = 0; i < 30 && (MonoBehaviour)flamer.Target == target; i++) Engine.Frame();
         ((Mob)flamer.Target).InstantDie();
         Engine.Run(12);
         Assert.Empty(Engine.Errors);
