@@ -191,8 +191,7 @@ namespace UnityEngine
         /// that have no body, in the ground plane.</summary>
         internal static void Step(float dt)
         {
-            var bodies = Engine.Live<Rigidbody>().ToList();
-            foreach (var rb in bodies)
+            foreach (var rb in Engine.Live<Rigidbody>())
             {
                 Vector3 p = rb.transform.position + rb.velocity * dt;
                 var capsule = rb.GetComponent<CapsuleCollider>();
@@ -206,7 +205,7 @@ namespace UnityEngine
             }
 
             var solids = Engine.Live<Collider>().Where(c => !c.isTrigger).ToList();
-            var capsules = solids.OfType<CapsuleCollider>().Where(c => bodies.Any(rb => rb.gameObject == c.gameObject)).ToList();
+            var capsules = solids.OfType<CapsuleCollider>().Where(c => c.GetComponent<Rigidbody>() != null).ToList();
             var fixedOnes = solids.Where(c => c.GetComponent<Rigidbody>() == null).ToList();
             // A few passes, as a solver iterates: parting one pair can push a body into a third.
             for (int pass = 0; pass < Iterations; pass++)
