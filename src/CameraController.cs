@@ -86,6 +86,7 @@ public class CameraController : MonoBehaviour
     [SerializeField]
     float _zoomOffsetIn = -2f;
     GameObject _target;
+    Vector3 _followVelocity;
     Vector3 targetPos = Vector3.zero;
 
     [Header("Freefly Camera")]
@@ -119,8 +120,6 @@ public class CameraController : MonoBehaviour
         {
             _target = GameManager.Instance.Barycenter;
         }
-
-        _target = GameManager.Instance.Barycenter;
     }
 
     public Rect GetCameraBounds()
@@ -176,11 +175,10 @@ public class CameraController : MonoBehaviour
         // 100 units behind the target.
         Vector3 direction = -transform.forward;
 
-        Vector3 velocity = Vector3.zero;
         transform.parent.position =
                 Vector3.SmoothDamp(transform.parent.position,
                                     targetPos + direction * _distance,
-                                    ref velocity,
+                                    ref _followVelocity,
                                     _smoothScrollingTime);
 
 
@@ -399,6 +397,7 @@ public class CameraController : MonoBehaviour
             elapsedTime += Time.deltaTime;
             yield return null;
         }
+        _zoomMoving = endZoom;
     }
 
     void ComputeZoomRegardingOrientation()

@@ -386,9 +386,15 @@ public class JobTests
         var camera = Camera.main.GetComponent<CameraController>();
         gm.Cursor.transform.position = new Vector3(15, 0, 10);
         Engine.Run(180);
-        var view = camera.GetCameraBounds();
-        var bary = gm.Barycenter.transform.position;
-        Assert.True(Mathf.Abs((view.xMin + view.xMax) / 2 - bary.x) < 1 && Mathf.Abs((view.yMin + view.yMax) / 2 - bary.z) < 1);
+        // It follows one soldier of the squad, and another one when that one dies.
+        var followed = Play.Get<GameObject>(camera, "_target").GetComponent<Soldier>();
+        Assert.Contains(followed, gm.Soldiers);
+        var centre = Camera.main.ViewportPointToRay(new Vector3(0.5f, 0.5f));
+        new Plane(Vector3.up, followed.transform.position).Raycast(centre, out float distance);
+        Assert.True((Flat(centre.GetPoint(distance)) - Flat(followed.transform.position)).magnitude < 0.5f);
+        followed.subPv(1000, Damage.Type.BRUT);
+        Engine.Run(2);
+        Assert.Contains(Play.Get<GameObject>(camera, "_target").GetComponent<Soldier>(), gm.Soldiers);
 
         while (!Engine.NextFrameHasFixedStep) Engine.Frame();
         Engine.KeyDown(KeyCode.B);
