@@ -7,8 +7,7 @@ public class CollectibleHeal : Collectible
     public override void applyEffect(Unit owner)
     {
         base.applyEffect(owner);
-        // Heals by passing the heal amount to subPv, so a positive _healPv must be given as a
-        // negative value there.
-        owner.GetComponent<Unit>().subPv(_healPv, Damage.Type.BRUT);
+        // Heals by passing the heal amount to subPv as a negative damage.
+        owner.GetComponent<Unit>().subPv(-_healPv, Damage.Type.BRUT);
     }
 }

@@ -334,6 +334,15 @@ public class JobTests
             Assert.DoesNotContain(pickup, gm.Collectibles);
             Assert.False(pickup);
         }
+
+        // The heal pickup, which no crate drops, restores its amount.
+        var hurt = gm.Soldiers[0];
+        hurt.subPv(60, Damage.Type.BRUT);
+        var heal = GameObject.Instantiate(gm.templateCollectibleHeal, Flat(hurt.transform.position), Quaternion.identity).GetComponent<Collectible>();
+        heal.init();
+        gm.Collectibles.Add(heal);
+        Engine.Run(2);
+        Assert.Equal(90f, hurt.CurrentPv);
     }
 
     [Fact]
