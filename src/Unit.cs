@@ -213,9 +213,11 @@ public abstract class Unit : MonoBehaviour, IDamageable
         _finalRadius = GetComponent<CapsuleCollider>().radius;
         GetComponent<CapsuleCollider>().radius = SPAWN_RADIUS + (_finalRadius - SPAWN_RADIUS) * _spawnSize;
 
-        // A new life bar is parented on every enable, so re-enabling the same unit creates another
-        // one.
-        _lifeBar = Instantiate(GameManager.Instance.lifeBarPrefab, this.transform) as GameObject;
+        // The life bar is made on the first enable and kept when the unit is enabled again.
+        if (_lifeBar == null)
+        {
+            _lifeBar = Instantiate(GameManager.Instance.lifeBarPrefab, this.transform) as GameObject;
+        }
 
         this._spawnTime = Time.time;
 
