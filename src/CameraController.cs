@@ -404,7 +404,7 @@ public class CameraController : MonoBehaviour
     {
         // Scales linearly with troop size from _minZoom to _maxZoom and is capped at the maximum.
         // With 9 and 15, 50 of 100 soldiers gives 12.
-        float value = Mathf.Min(_maxZoom, _minZoom + (float)GameManager.Instance.Soldiers.Count / (float)GameManager.Instance.MaxSoldiers * (_maxZoom - _minZoom));
+        float value = Mathf.Min(_maxZoom, _minZoom + (float)GameManager.Instance.Soldiers.Count / GameManager.Instance.MaxSoldiers * (_maxZoom - _minZoom));
 
         if (constraint == Constraint.Mixed)
         {

@@ -56,7 +56,7 @@ public class IMGUIDebug : MonoBehaviour {
 			}
 		}
 		// Until the buffer is full, the zero entries pull the average and the lowest value down.
-		AverageFPS = (int)(sum / frameRange);
+		AverageFPS = sum / frameRange;
 		HighestFPS = highest;
 		LowestFPS = lowest;
 	}

@@ -52,7 +52,7 @@ public class InputManager : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
             // point however far the finger drags, scaled as in Update.
             _direction = eventData.position - _firstPressed;
             _direction.Normalize();
-            _stick.position = _firstPressed + _direction * 40f * _stick.transform.parent.parent.transform.localScale.x; ;
+            _stick.position = _firstPressed + _direction * 40f * _stick.transform.parent.parent.transform.localScale.x;
             
             // The cursor is placed 10 units from the squad barycenter along the joystick
             // direction, mapping screen x/y to world x/z.
@@ -128,7 +128,7 @@ public class InputManager : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
                 _direction.Normalize();
                 // Scales the 40 pixel offset by the canvas scale two parents up; OnDrag applies the
                 // same scale, so the stick does not jump between the two.
-                _stick.position = _firstPressed + _direction * 40f * _stick.transform.parent.parent.transform.localScale.x; ;
+                _stick.position = _firstPressed + _direction * 40f * _stick.transform.parent.parent.transform.localScale.x;
             
                 GameManager.Instance.Cursor.transform.position = GameManager.Instance.Barycenter.transform.position + new Vector3(_direction.x, 0f, _direction.y) * 10f;
             }

@@ -43,7 +43,7 @@ public class LifeBar : MonoBehaviour {
         float pv = 0;
         if( pvMax > 0 ) {
             // A zero or negative max leaves the bar empty instead of dividing by zero.
-            pv = (float)currentPv / (float)pvMax;
+            pv = currentPv / pvMax;
         }
 
         _bar.transform.localScale = new Vector3( pv, .2f, 1 );

@@ -85,11 +85,11 @@ public class Marine : Soldier
         this.muzzleFlashFX.SetActive( true );
         this.muzzleFlashFX.GetComponent<ParticleSystem>().Play();
 
-        GameObject bullet = GameObject.Instantiate(GameManager.Instance.templateBulletMarine, this.muzzleFlashFX.transform.position, Quaternion.identity) as GameObject;
+        GameObject bullet = GameObject.Instantiate(GameManager.Instance.templateBulletMarine, this.muzzleFlashFX.transform.position, Quaternion.identity);
         bullet.GetComponent<Bullet>().init( this.gameObject );
         GameManager.Instance.Bullets.Add(bullet);
 
-        GameObject sound = GameObject.Instantiate (GameManager.Instance.soundBullet, this.transform.position, Quaternion.identity) as GameObject;
+        GameObject sound = GameObject.Instantiate (GameManager.Instance.soundBullet, this.transform.position, Quaternion.identity);
         // A random pitch between 0.9 and 1.3 keeps repeated shots from sounding identical; the
         // sound object is destroyed after 1 s.
         sound.GetComponent<AudioSource> ().pitch = Random.Range (0.9f, 1.3f);
@@ -99,7 +99,7 @@ public class Marine : Soldier
     override protected void Spawn()
     {
         Vector3 spawnPosition = new Vector3( this.transform.position.x, 0.01f, this.transform.position.z );
-        _spawnFx = GameObject.Instantiate(GameManager.Instance.marinesSpawn, spawnPosition, Quaternion.identity) as GameObject;
+        _spawnFx = GameObject.Instantiate(GameManager.Instance.marinesSpawn, spawnPosition, Quaternion.identity);
         // The spawn sound plays on every wave after the first, and in the first wave only while
         // there are exactly two soldiers.
         if( GameManager.Instance._nbWaveSpawed > 0 )

@@ -81,6 +81,6 @@ public class Medic : Soldier
     override protected void Spawn()
     {
         Vector3 spawnPosition = new Vector3( this.transform.position.x, 0.01f, this.transform.position.z );
-        _spawnFx = GameObject.Instantiate(GameManager.Instance.medSpawn, spawnPosition, Quaternion.identity) as GameObject;
+        _spawnFx = GameObject.Instantiate(GameManager.Instance.medSpawn, spawnPosition, Quaternion.identity);
     }
 }

@@ -115,7 +115,7 @@ public abstract class Mob : Unit
     {
         // The floating score popup is skipped in screenshot mode; the points are still added.
         if (!GameManager.Instance.SCREENSHOT_MODE) {
-            GameObject score = Instantiate (inGameScore, transform.position, Quaternion.identity) as GameObject;
+            GameObject score = Instantiate (inGameScore, transform.position, Quaternion.identity);
             score.GetComponent<TextMesh> ().text = "+" + _scoreValue;
             Destroy (score, 0.5f);
         }
@@ -137,19 +137,19 @@ public abstract class Mob : Unit
         {
             // Effects are placed just above the ground at y 0.01 to avoid clipping into the floor.
             Vector3 deathPosition = new Vector3( this.transform.position.x, 0.01f, this.transform.position.z );
-            GameObject fx1 = GameObject.Instantiate (GameManager.Instance.zerglingDeath, deathPosition, Quaternion.identity) as GameObject;
+            GameObject fx1 = GameObject.Instantiate (GameManager.Instance.zerglingDeath, deathPosition, Quaternion.identity);
             fx1.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
         }
         else if( GetComponent<Queen>() )
         {
             Vector3 deathPosition = new Vector3( this.transform.position.x, 0.01f, this.transform.position.z );
-            GameObject fx1 = GameObject.Instantiate (GameManager.Instance.queenDeath, deathPosition, Quaternion.identity) as GameObject;
+            GameObject fx1 = GameObject.Instantiate (GameManager.Instance.queenDeath, deathPosition, Quaternion.identity);
             fx1.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
         }
         else if( GetComponent<Toad>() )
         {
             Vector3 deathPosition = new Vector3( this.transform.position.x, 0.01f, this.transform.position.z );
-            GameObject fx1 = GameObject.Instantiate (GameManager.Instance.toadDeath, deathPosition, Quaternion.identity) as GameObject;
+            GameObject fx1 = GameObject.Instantiate (GameManager.Instance.toadDeath, deathPosition, Quaternion.identity);
             fx1.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
         }
         GameManager.Instance.Mobs.Remove (this);
@@ -161,19 +161,19 @@ public abstract class Mob : Unit
         if( GetComponent<Zergling>() )
         {
             Vector3 deathPosition = new Vector3( this.transform.position.x, 0.01f, this.transform.position.z );
-            GameObject fx1 = GameObject.Instantiate (GameManager.Instance.zerglingDeath, deathPosition, Quaternion.identity) as GameObject;
+            GameObject fx1 = GameObject.Instantiate (GameManager.Instance.zerglingDeath, deathPosition, Quaternion.identity);
             fx1.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
         }
         else if( GetComponent<Queen>() )
         {
             Vector3 deathPosition = new Vector3( this.transform.position.x, 0.01f, this.transform.position.z );
-            GameObject fx1 = GameObject.Instantiate (GameManager.Instance.queenDeath, deathPosition, Quaternion.identity) as GameObject;
+            GameObject fx1 = GameObject.Instantiate (GameManager.Instance.queenDeath, deathPosition, Quaternion.identity);
             fx1.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
         }
         else if( GetComponent<Toad>() )
         {
             Vector3 deathPosition = new Vector3( this.transform.position.x, 0.01f, this.transform.position.z );
-            GameObject fx1 = GameObject.Instantiate (GameManager.Instance.toadDeath, deathPosition, Quaternion.identity) as GameObject;
+            GameObject fx1 = GameObject.Instantiate (GameManager.Instance.toadDeath, deathPosition, Quaternion.identity);
             fx1.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
         }
         ShowInGameScore();

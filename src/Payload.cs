@@ -44,7 +44,7 @@ public class Payload : MonoBehaviour, IDamageable
         this.GetComponent<CapsuleCollider>().radius = 0.1f + ( this._finalRadius - 0.1f ) * this._spawnSize;
 
         // Spawn life bar
-        this._lifeBar = Instantiate(GameManager.Instance.lifeBarPrefab, this.transform.transform) as GameObject;
+        this._lifeBar = Instantiate(GameManager.Instance.lifeBarPrefab, this.transform);
 
         // The drop can only become fat while collectibles, payloads and soldiers together number
         // fewer than MaxSoldiers.
@@ -130,7 +130,7 @@ public class Payload : MonoBehaviour, IDamageable
                 this._landingTimer = Helper.GetAnimationLength("Payload_drop", this.GetComponent<Animator>()) * 0.75f;
                 var shadowSpawnPosition = transform.position;
                 shadowSpawnPosition.y = 0.05f;
-                this._shadow = GameObject.Instantiate(GameManager.Instance.shadow, shadowSpawnPosition, Quaternion.identity) as GameObject;
+                this._shadow = GameObject.Instantiate(GameManager.Instance.shadow, shadowSpawnPosition, Quaternion.identity);
                 this._shadow.transform.parent = this.transform;
                 // The shadow stays hidden until the landing phase starts scaling it.
                 this._shadow.SetActive(false);
@@ -160,7 +160,7 @@ public class Payload : MonoBehaviour, IDamageable
                 this._targetable = true;
                 var cracksPosition = this.transform.position;
                 cracksPosition.y = 0.05f;
-                this._cracks = GameObject.Instantiate(GameManager.Instance.payloadCrack, cracksPosition, Quaternion.identity) as GameObject;
+                this._cracks = GameObject.Instantiate(GameManager.Instance.payloadCrack, cracksPosition, Quaternion.identity);
                 if (this._fat)
                 {
                     this._cracks.transform.localScale = new Vector3(1.5f, 1.5f, 1.5f);
@@ -232,7 +232,7 @@ public class Payload : MonoBehaviour, IDamageable
             this._cracks.GetComponent<ParticleSystem>().Play();
         }
         Vector3 explosionSpawnPosition = new Vector3( this.transform.position.x, 0.01f, this.transform.position.z );
-        var explosion = GameObject.Instantiate (GameManager.Instance.airdropExplosion, explosionSpawnPosition, Quaternion.identity * Quaternion.Euler(-90.0f, 0.0f, 0.0f)) as GameObject;
+        var explosion = GameObject.Instantiate (GameManager.Instance.airdropExplosion, explosionSpawnPosition, Quaternion.identity * Quaternion.Euler(-90.0f, 0.0f, 0.0f));
         if (_fat)
         {
             explosion.transform.localScale = new Vector3(1.5f, 1.5f, 1.5f);
@@ -337,8 +337,7 @@ public class Payload : MonoBehaviour, IDamageable
         this.LifeBar.GetComponent<LifeBar>().show();
         this.GetComponent<Animator>().Play("Payload_hit", -1, 0.0f);
 
-        var flashCoroutine = this.flash ();
-        StartCoroutine (flashCoroutine);
+        StartCoroutine (this.flash ());
     }
 
     /// <summary>
@@ -353,7 +352,7 @@ public class Payload : MonoBehaviour, IDamageable
     {
         Vector3 flareSpawnPosition = this.transform.position;
         flareSpawnPosition.y = 0.05f;
-        GameObject flare = Instantiate (GameManager.Instance.airdropFlare, flareSpawnPosition, Quaternion.identity) as GameObject;
+        Instantiate (GameManager.Instance.airdropFlare, flareSpawnPosition, Quaternion.identity);
         this.GetComponent<Animator> ().enabled = false;
         this.transform.Find("Payload_container/Payload_body").gameObject.GetComponent<MeshRenderer>().enabled = false;
         this.transform.Find("Payload_impact").gameObject.SetActive(false);

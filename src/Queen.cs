@@ -44,7 +44,7 @@ public class Queen : Mob
             this.GetComponentInChildren<Animator>().Play("Gling_attack");
         }
         this.Target.subPv( this.CurrentDamage, this.CurrentTypeDamage );
-        GameObject sound = GameObject.Instantiate (GameManager.Instance.soundBite, this.transform.position, Quaternion.identity) as GameObject;
+        GameObject sound = GameObject.Instantiate (GameManager.Instance.soundBite, this.transform.position, Quaternion.identity);
         sound.GetComponent<AudioSource> ().pitch = Random.Range (0.9f, 1.3f);
         Destroy(sound, 1);
     }

@@ -74,7 +74,7 @@ public class Toad : Mob
                 float x = transform.position.x - Target.transform.position.x;
                 float z = transform.position.z - Target.transform.position.z;
                 float mag = x * x + z * z;
-                float radius = (GetComponent<CapsuleCollider>() as CapsuleCollider).radius;
+                float radius = GetComponent<CapsuleCollider>().radius;
                 float min = _minRangeGrab + radius;
                 if (mag > min * min) { // Collisions grab mob
                     _isGrabbing = true;
@@ -155,7 +155,7 @@ public class Toad : Mob
             distTar.y = 0;
             float dist = distTar.sqrMagnitude;
             float targetRadius = Target.CapsuleRadius;
-            float myRadius = (GetComponent<CapsuleCollider>() as CapsuleCollider).radius;
+            float myRadius = GetComponent<CapsuleCollider>().radius;
             float rangeM = _currentRange + targetRadius + myRadius;
             float rangeMax = _maxRangeGrab + targetRadius + myRadius;
             // Melee hit takes priority over grabbing when both are possible.

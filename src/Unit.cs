@@ -191,7 +191,7 @@ public abstract class Unit : MonoBehaviour, IDamageable
         _currentSpeed = _baseSpeed;
         _timerFindTarget = 0f;
         _target = null;
-        _currentCadenceTir = _baseCadenceTir; ;
+        _currentCadenceTir = _baseCadenceTir;
         _timerTir = 0f;
         _currentRange = _baseRange;
         _currentSpeedBullet = _baseSpeedBullet;
@@ -216,7 +216,7 @@ public abstract class Unit : MonoBehaviour, IDamageable
         // The life bar is made on the first enable and kept when the unit is enabled again.
         if (_lifeBar == null)
         {
-            _lifeBar = Instantiate(GameManager.Instance.lifeBarPrefab, this.transform) as GameObject;
+            _lifeBar = Instantiate(GameManager.Instance.lifeBarPrefab, this.transform);
         }
 
         this._spawnTime = Time.time;
@@ -374,8 +374,7 @@ public abstract class Unit : MonoBehaviour, IDamageable
 
         LifeBar.GetComponent<LifeBar>().show();
 
-        IEnumerator e = this.flash();
-        StartCoroutine(e);
+        StartCoroutine(this.flash());
     }
 
     /// <summary>
