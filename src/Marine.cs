@@ -61,7 +61,7 @@ public class Marine : Soldier
                 {
                     // A wall in the way drops the target and retries after 0.2 s instead of
                     // waiting a full cadence.
-                    this._timerTir = 0.2f;
+                    this._timerTir = DELAY_RETRY_RAYCAST;
                     this._target = null;
                 }
                 else // Touch anything else

@@ -101,7 +101,7 @@ public abstract class Mob : Unit
         // A target is searched again every 0.2 s, or right away once it is lost.
         if( this._timerFindTarget < 0 || this._target == null )
         {
-            this._timerFindTarget = 0.2f;
+            this._timerFindTarget = DELAY_FIND_TARGET;
             FindTarget();
         }
     }

@@ -41,7 +41,7 @@ public class Payload : MonoBehaviour, IDamageable
         this._finalRadius = GetComponent<CapsuleCollider>().radius;
         // With _spawnSize 0 the collider starts at radius 0.1 and grows to its authored radius in
         // FixedUpdate.
-        this.GetComponent<CapsuleCollider>().radius = 0.1f + ( this._finalRadius - 0.1f ) * this._spawnSize;
+        this.GetComponent<CapsuleCollider>().radius = Unit.SPAWN_RADIUS + (this._finalRadius - Unit.SPAWN_RADIUS) * this._spawnSize;
 
         // Spawn life bar
         this._lifeBar = Instantiate(GameManager.Instance.lifeBarPrefab, this.transform);
@@ -89,7 +89,7 @@ public class Payload : MonoBehaviour, IDamageable
             this._spawnSize = 1.0f;
         }
 
-        this.GetComponent<CapsuleCollider>().radius = 0.1f + (this._finalRadius - 0.1f) * this._spawnSize;
+        this.GetComponent<CapsuleCollider>().radius = Unit.SPAWN_RADIUS + (this._finalRadius - Unit.SPAWN_RADIUS) * this._spawnSize;
     }
 
     public void Update()

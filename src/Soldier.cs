@@ -307,10 +307,10 @@ public abstract class Soldier : Unit
         bool isStill = isStillValidTarget();
         if (_timerFindTarget <= 0f) {
             if ((MonoBehaviour)Target == null || !isStill) {
-                _timerFindTarget = 0.2f;
+                _timerFindTarget = DELAY_FIND_TARGET;
                 FindTarget();
                 if (Target != null && _timerTir <= 0) {
-                    _tempoAnim = Random.Range(SPAWN_RADIUS, 0.2f);
+                    _tempoAnim = Random.Range(0.1f, 0.2f);
                 }
             }
         }

@@ -178,7 +178,7 @@ public class Toad : Mob
 
                 if (Physics.Raycast(myPos, diriTarget, out RaycastHit hit, rangeMax, layerMask)
                     && (hit.transform.gameObject.layer == 12 || hit.transform.gameObject.layer == 9)) {
-                    _timerGrab = 0.2f; // retente un filet
+                    _timerGrab = DELAY_RETRY_RAYCAST; // retente un filet
                     _target = null;
                 } else {
                     Grab();

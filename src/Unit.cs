@@ -65,7 +65,7 @@ public abstract class Unit : MonoBehaviour, IDamageable
     }
 
     /// <summary>
-    /// Only declared here; none of the code shown in this file reads it.
+    /// Intensity of the gravity force that soldiers and mobs add on every physics step.
     /// </summary>
     public const float GRAVITY = -1000f;
 
