@@ -76,10 +76,10 @@ public class Flammer : Soldier
 
             float distanceToTargetSqr = cibleDiff.sqrMagnitude;
             float targetRadius = cible.CapsuleRadius;
-            float towerRadius = GetComponent<CapsuleCollider>().radius;
+            float flamerRadius = GetComponent<CapsuleCollider>().radius;
 
             // Range is measured between capsule edges, so both radii are added to the base range.
-            float range = _currentRange + targetRadius + towerRadius;
+            float range = _currentRange + targetRadius + flamerRadius;
             float angle = Vector3.SignedAngle(cibleDiff, direction, Vector3.up);
 
             // Angle is measured from the direction to the current target, so the cone is centered

@@ -342,14 +342,14 @@ public class GameManager : MonoBehaviour {
             // side.
             dropPos.x = UnityEngine.Random.Range(cameraBounds.xMin + airdropRadius, cameraBounds.xMax - airdropRadius);
             dropPos.z = UnityEngine.Random.Range(cameraBounds.yMax + airdropRadius, cameraBounds.yMin - airdropRadius);
-            bool binDrop = true;
+            bool bDrop = true;
             float airDrpMargin = 10+ airdropRadius;
             if (dropPos.x < GetPlayfieldBounds().xMin + airDrpMargin
             || dropPos.x > GetPlayfieldBounds().xMax - airDrpMargin
             || dropPos.z < GetPlayfieldBounds().yMax + airDrpMargin
             || dropPos.z > GetPlayfieldBounds().yMin - airDrpMargin)
             {
-                binDrop = false;
+                bDrop = false;
             }
 
             // The layers tested match those SpawnWave marks as wall, ridge and cliff.
@@ -368,7 +368,7 @@ public class GameManager : MonoBehaviour {
                 airDropAngle += (Mathf.PI * .5f);
                 if( Physics.Raycast(marginPos, new Vector3(0, -1, 0), out hit, 20, mask) )
                 {
-                    binDrop = false;
+                    bDrop = false;
                     break;
                 }
             }
@@ -379,10 +379,10 @@ public class GameManager : MonoBehaviour {
             // Drops farther than 7 units from the squad centre in the ground plane are rejected,
             // keeping them close enough to reach.
             if (fromBarycenterToAirdrop.sqrMagnitude > rayonSpawnAirdrop * rayonSpawnAirdrop) {
-                binDrop = false;
+                bDrop = false;
             }
 
-            if (binDrop) {
+            if (bDrop) {
                 var item = GameObject.Instantiate(templateAirDrop, dropPos, Quaternion.identity * Quaternion.Euler(0, 180, 0));
                 _payloads.Add(item.GetComponent<Payload>());
                 item.GetComponent<Payload>().init ();
@@ -647,8 +647,8 @@ public class GameManager : MonoBehaviour {
         _littleScore.SetActive( true );
 
         // GetInt returns 0 when no best score has been saved yet.
-        float betScore = PlayerPrefs.GetInt( "BestScore" );
-        _littleBestScore.GetComponent<Text>().text = "Best " + betScore;
+        float bestScore = PlayerPrefs.GetInt( "BestScore" );
+        _littleBestScore.GetComponent<Text>().text = "Best " + bestScore;
         _littleBestScore.SetActive( true );
 
         ResetScore();

@@ -25,15 +25,15 @@ public static class Helper
 
         PlayerPrefs.SetInt("isControlJoystick", System.Convert.ToInt32(InputManager.JoystickControls));
 
-        float a = 1;
+        float musicVol = 1;
         // Stores the mixer's exposed value in decibels; when the parameter is missing, GetFloat
         // returns false and this writes 0.
-        mainMixer.GetFloat("musicVol", out a);
-        PlayerPrefs.SetFloat("musicVol", a);
+        mainMixer.GetFloat("musicVol", out musicVol);
+        PlayerPrefs.SetFloat("musicVol", musicVol);
 
-        float a2 = 1;
-        mainMixer.GetFloat("sfxVol", out a2);
-        PlayerPrefs.SetFloat("sfxVol", a2);
+        float sfxVol = 1;
+        mainMixer.GetFloat("sfxVol", out sfxVol);
+        PlayerPrefs.SetFloat("sfxVol", sfxVol);
     }
     public static void LoadGameConfiguration(AudioMixer mainMixer)
     {

@@ -137,20 +137,20 @@ public abstract class Mob : Unit
         {
             // Effects are placed just above the ground at y 0.01 to avoid clipping into the floor.
             Vector3 deathPosition = new Vector3( this.transform.position.x, 0.01f, this.transform.position.z );
-            GameObject fx1 = GameObject.Instantiate (GameManager.Instance.zerglingDeath, deathPosition, Quaternion.identity);
-            fx1.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
+            GameObject fx = GameObject.Instantiate (GameManager.Instance.zerglingDeath, deathPosition, Quaternion.identity);
+            fx.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
         }
         else if( GetComponent<Queen>() )
         {
             Vector3 deathPosition = new Vector3( this.transform.position.x, 0.01f, this.transform.position.z );
-            GameObject fx1 = GameObject.Instantiate (GameManager.Instance.queenDeath, deathPosition, Quaternion.identity);
-            fx1.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
+            GameObject fx = GameObject.Instantiate (GameManager.Instance.queenDeath, deathPosition, Quaternion.identity);
+            fx.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
         }
         else if( GetComponent<Toad>() )
         {
             Vector3 deathPosition = new Vector3( this.transform.position.x, 0.01f, this.transform.position.z );
-            GameObject fx1 = GameObject.Instantiate (GameManager.Instance.toadDeath, deathPosition, Quaternion.identity);
-            fx1.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
+            GameObject fx = GameObject.Instantiate (GameManager.Instance.toadDeath, deathPosition, Quaternion.identity);
+            fx.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
         }
         GameManager.Instance.Mobs.Remove (this);
         Destroy (this.gameObject, 0.0f);
@@ -161,20 +161,20 @@ public abstract class Mob : Unit
         if( GetComponent<Zergling>() )
         {
             Vector3 deathPosition = new Vector3( this.transform.position.x, 0.01f, this.transform.position.z );
-            GameObject fx1 = GameObject.Instantiate (GameManager.Instance.zerglingDeath, deathPosition, Quaternion.identity);
-            fx1.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
+            GameObject fx = GameObject.Instantiate (GameManager.Instance.zerglingDeath, deathPosition, Quaternion.identity);
+            fx.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
         }
         else if( GetComponent<Queen>() )
         {
             Vector3 deathPosition = new Vector3( this.transform.position.x, 0.01f, this.transform.position.z );
-            GameObject fx1 = GameObject.Instantiate (GameManager.Instance.queenDeath, deathPosition, Quaternion.identity);
-            fx1.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
+            GameObject fx = GameObject.Instantiate (GameManager.Instance.queenDeath, deathPosition, Quaternion.identity);
+            fx.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
         }
         else if( GetComponent<Toad>() )
         {
             Vector3 deathPosition = new Vector3( this.transform.position.x, 0.01f, this.transform.position.z );
-            GameObject fx1 = GameObject.Instantiate (GameManager.Instance.toadDeath, deathPosition, Quaternion.identity);
-            fx1.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
+            GameObject fx = GameObject.Instantiate (GameManager.Instance.toadDeath, deathPosition, Quaternion.identity);
+            fx.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
         }
         ShowInGameScore();
         GameManager.Instance.AddScore (_scoreValue);

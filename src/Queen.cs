@@ -20,9 +20,9 @@ public class Queen : Mob
             float rcDistSqr = rcDir.sqrMagnitude;
 
             float targetRadius = this.Target.CapsuleRadius;
-            float glingRadius = this.GetComponent<CapsuleCollider>().radius;
+            float queenRadius = this.GetComponent<CapsuleCollider>().radius;
             // Reach is measured between collider edges: range plus both radii.
-            float range = this._currentRange + targetRadius + glingRadius;
+            float range = this._currentRange + targetRadius + queenRadius;
 
             if( rcDistSqr <= range * range )
             {

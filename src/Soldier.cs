@@ -284,11 +284,11 @@ public abstract class Soldier : Unit
     protected override void Die() {
         Vector3 spawnPos = new Vector3(transform.position.x, 0.01f, transform.position.z);
         if (GetComponent<Medic>()) {
-            GameObject instSoulm = Instantiate(GameManager.Instance.medicDeath, spawnPos, Quaternion.identity * Quaternion.Euler(-90f, 0f, 0f));
-            instSoulm.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
+            GameObject fx = Instantiate(GameManager.Instance.medicDeath, spawnPos, Quaternion.identity * Quaternion.Euler(-90f, 0f, 0f));
+            fx.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
         }else if (GetComponent<Marine>()) {
-            GameObject instSoulm = Instantiate(GameManager.Instance.marinesDeath, spawnPos, Quaternion.identity * Quaternion.Euler(-90f, 0f, 0f));
-            instSoulm.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
+            GameObject fx = Instantiate(GameManager.Instance.marinesDeath, spawnPos, Quaternion.identity * Quaternion.Euler(-90f, 0f, 0f));
+            fx.GetComponent<AudioSource>().pitch = Random.Range(0.95f, 1.1f);
         }
 
         GameManager.Instance.Soldiers.Remove(this);

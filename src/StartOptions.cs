@@ -131,8 +131,8 @@ public class StartOptions : MonoBehaviour
 
         Helper.LoadGameConfiguration(this.mainMixer);
 
-        Pause pauseScipt = transform.GetComponentInChildren<Pause>();
-        pauseScipt.InitControlsToggles();
+        Pause pauseScript = transform.GetComponentInChildren<Pause>();
+        pauseScript.InitControlsToggles();
     }
 
     // Loads the scene in the background as the current scene runs

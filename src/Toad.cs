@@ -106,8 +106,8 @@ public class Toad : Mob
         if (anim.shortNameHash == hashPrepareAnimation && !_isReadyToGrab) {
             if (anim.normalizedTime > 0.75f && !Animator.IsInTransition(0)) {
                 if (!_isPreparingGrab) {
-                    GameObject _tongue = Instantiate(GameManager.Instance.soundTongue, transform.position, Quaternion.identity);
-                    Destroy(_tongue, 1f);
+                    GameObject tongueSound = Instantiate(GameManager.Instance.soundTongue, transform.position, Quaternion.identity);
+                    Destroy(tongueSound, 1f);
                 }
 
                 _isPreparingGrab = true;
@@ -209,8 +209,8 @@ public class Toad : Mob
 
     protected override void Die() {
         base.Die();
-        // The screen-shake focus is given relative to the barycenter, not in world space.
-        Vector3 screenShakePos = transform.position - GameManager.Instance.Barycenter.transform.position;
-        Camera.main.GetComponent<CameraController>().AddFocus(screenShakePos, 1f);
+        // The camera focus is given relative to the barycenter, not in world space.
+        Vector3 camFocus = transform.position - GameManager.Instance.Barycenter.transform.position;
+        Camera.main.GetComponent<CameraController>().AddFocus(camFocus, 1f);
     }
 }
